@@ -1,0 +1,11 @@
+using Edelweiss.Coroutine;
+using Ootii.Helpers;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// Scene behaviour comes entirely from the base manager.
+/// </summary>
+public class FaustScene : SceneBehaviorManager
+{
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds no behaviour; radio music is driven from Kitchen.
+/// </summary>
+public class KitchenRadioMusic : MonoBehaviour {
+}

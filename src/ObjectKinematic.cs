@@ -1,0 +1,13 @@
+using UnityEngine;
+using VRTK;
+
+public class ObjectKinematic : ObjectBase
+{    
+
+    public override void GrabInitialize()
+    {
+        base.GrabInitialize();
+        if (rb)
+            rb.isKinematic = false;
+    }
+}

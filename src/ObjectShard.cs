@@ -1,0 +1,41 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+
+public class ObjectShard : ObjectBase 
+{
+
+	/// <summary>
+	/// Shared by all shards; holds at most 20, and the oldest is removed when a new one arrives.
+	/// </summary>
+	public static Queue<ObjectShard> shardQueue;
+
+	[HideInInspector]
+	public Rigidbody shardRb;
+
+	private int queueCapacity = 20;
+	//the queue will destroy old shard as new ones are created
+
+	protected override void Awake()
+	{
+		base.Awake();
+	}
+
+	public virtual void OnBreak()
+	{
+		if (shardQueue == null)
+		{
+			shardQueue = new Queue<ObjectShard>(queueCapacity);
+		}
+		
+		shardRb = GetComponent<Rigidbody>();
+		if (shardQueue.Count == queueCapacity)
+		{
+			// Dequeue removes only the ObjectShard component, not its GameObject.
+			Destroy(shardQueue.Dequeue());
+		}
+		shardQueue.Enqueue(this);
+	}
+
+
+}
