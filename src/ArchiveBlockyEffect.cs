@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using GVR.Animation;
 
 /// <summary>
 /// Pixelates an object as it moves away from its start point and fades its fill once it passes

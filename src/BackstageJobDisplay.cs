@@ -122,7 +122,7 @@ public class BackstageJobDisplay : MonoBehaviour
             switch (state)
             {
                 case VVR_HUB.JobStates.Garden:
-                    if (PersistentDataManager.GetSavedHubState() == HUBState.Normal)
+                    if (PersistentDataManager.GetSavedHubState() == VVR_HUB.HubStates.Intro)
                     {
                         index = 0;
                     }

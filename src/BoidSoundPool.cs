@@ -171,7 +171,7 @@ public class BoidSoundPool : MonoBehaviour
     /// <summary>
     /// Does nothing when no pool emitter is attached to the given boid.
     /// </summary>
-    public void StopBoidSound(ObjectBoid emitter, float time)
+    public void StopBoidSound(ObjectBoid emitter, float time = 0)
     {
         BoidSoundEmitter temp = getAttachedEmitter(emitter);
 
@@ -187,7 +187,7 @@ public class BoidSoundPool : MonoBehaviour
     /// Music keeps playing while any boid in any controller is searching, chasing or hugging; the
     /// first such boid ends the method.
     /// </summary>
-    public void StopBoidMusic(float time)
+    public void StopBoidMusic(float time = 0.5f)
     {
         for(int i = 0; i < boidControllers.Count; i++)
         {

@@ -1,4 +1,3 @@
-using Gvr.Internal;
 using UnityEngine;
 
 /// <summary>

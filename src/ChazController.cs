@@ -1106,7 +1106,7 @@ public class ChazController : MonoBehaviour {
 	/// <summary>
 	/// Causes Chaz to look at the object with certain emotions.
 	/// </summary>
-	public void EyeLookAt(Transform target, float duration, eyeColor color, bool immediately) {
+	public void EyeLookAt(Transform target, float duration, eyeColor color, bool immediately = true) {
 		Color newColor;
 		switch (color) {
 			case (eyeColor.Default):

@@ -31,7 +31,7 @@ public class ConsumableGroup : MonoBehaviour
             if (mConsumables[i] != null && mConsumables[i].gameObject.activeInHierarchy)
             {
                 if (mConsumables[i].currentObjectState == VVRConsumable.objectState.wholeShaking
-                    || mConsumables[i].currentObjectState == VVRConsumable.objectState.whole)
+                    || mConsumables[i].currentObjectState == VVRConsumable.objectState.wholeStatic)
                 {
                     consumableCount += 1;
                 }

@@ -1,5 +1,4 @@
 using Edelweiss.Coroutine;
-using Ootii.Helpers;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -175,9 +175,9 @@ public class EagerHeadsetManager : MonoBehaviour {
                 // The rates scale with lerpVal, so the motion starts from rest. The rotation
                 // factor is 60 × lerpVal with defaults, which clamps to 1 once lerpVal reaches
                 // about 0.017, so the rotation matches the camera almost at once.
-                lerpVal = Utility.SELNEZOLerp(lerpVal, 1f, lerpValSpeed);
+                lerpVal = Utility.TCVRLerp(lerpVal, 1f, lerpValSpeed);
                 emptyLerp = Vector3.Lerp(headsetMiddle.position, headsetEnd.position, lerpVal);
-                headset.transform.position = Utility.SELNEZOLerp(headset.transform.position, emptyLerp, headsetAddSpeed * lerpVal);
+                headset.transform.position = Utility.TCVRLerp(headset.transform.position, emptyLerp, headsetAddSpeed * lerpVal);
                 headset.transform.rotation = Quaternion.Lerp(headset.transform.rotation, Camera.main.transform.rotation, headsetAddSpeed * 2 * lerpVal);
                 // Pulls the near clip plane in from 0.1 to 0.03 so the headset stays visible as it
                 // nears the camera.
@@ -252,7 +252,7 @@ public class EagerHeadsetManager : MonoBehaviour {
     /// the jail scene. Forced removal skips all of these and only needs a scene below. Teleport is
     /// stopped and the reticle is reset even when removal is refused.
     /// </summary>
-    public void RemoveHeadset(bool playerGrab) {
+    public void RemoveHeadset(bool playerGrab = false) {
         Teleporter.instance.StopTeleport();
         CursorReticle.instance.scaleConstant = 1f;
         EagerScene currentScene = EagerScenes.StringToScene(EagerScenes.instance.GetSceneUnderCurrent());

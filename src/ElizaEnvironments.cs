@@ -8,6 +8,7 @@ public class ElizaEnvironments : MonoBehaviour {
 	ObjectSun sunObject;
 
 	public VVR_Eliza elizaReference                                             { get { return elizaScriptReference; } }
+	public enum EnvironmentIndices {Beach = 0, Volcano = 1, Canyon = 2, Space = 3, Cave = 4, Center = 5, PreEliza = 11, Finale = 12, Error = -1}
 
 	//Tweakables
 	[Header("Tweakables")]

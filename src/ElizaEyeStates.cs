@@ -222,7 +222,7 @@ public class ElizaEyeStates : MonoBehaviour
 		_currentState = newState;
 	}
 
-	public void ElizaBlink(string blinkString, float nBlinkTime = 0.1f)
+	public void ElizaBlink(string blinkString = "_", float nBlinkTime = 0.1f)
 	{
 		//eliza can only blink if his eyes are on and there's not another process fucking with the eye routine
 		if(eyesCoroutine == null)

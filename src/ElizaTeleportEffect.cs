@@ -7,7 +7,7 @@ public class ElizaTeleportEffect : MonoBehaviour
 {
 	public ElizaBlockyCreation[] elizaBlocks;
 
-	public void TeleportIn (float time)
+	public void TeleportIn (float time = 0)
 	{
 		for(int i = 0; i < elizaBlocks.Length; i++) 
 		{

@@ -1,5 +1,4 @@
 using Edelweiss.Coroutine;
-using Ootii.Helpers;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

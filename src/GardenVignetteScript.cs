@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.PostProcessing;
 using UnityEngine.UI;
 using System.Collections;
 using Edelweiss.Coroutine;
@@ -7,7 +6,7 @@ using Edelweiss.Coroutine;
 public class GardenVignetteScript : SceneBehaviorManager {
 
     [SerializeField] public ChazController chazControl;
-    [SerializeField] public VELNOVIKDialogueSource chazDialogueSource;
+    [SerializeField] public VVRDialogueSource chazDialogueSource;
 
     [SerializeField] public NPCDialogueClip chazQuickMono;
     [SerializeField] public NPCDialogueClip timeToGo;

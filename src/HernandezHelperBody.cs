@@ -184,7 +184,7 @@ public class HernandezHelperBody : MonoBehaviour
 		OverridePath(defaultPath, true);
 	}
 
-	public void OverridePath(Transform[] newPath, bool newLooping)
+	public void OverridePath(Transform[] newPath, bool newLooping = true)
 	{
 		path = newPath;
 		looping = newLooping;

@@ -1,11 +1,7 @@
-using Edelweiss.GvrExtensions;
-using Edelweiss.Text.GardenScript;
 using UnityEngine.SceneManagement;
 using System.Collections.Generic;
 using Edelweiss.Coroutine;
-using Edelweiss.DecalSystem;
 using System.Collections;
-using Edelweiss.Text;
 using UnityEngine;
 
 /// <summary>
@@ -448,7 +444,7 @@ public class JobGarden : SceneBehaviorJob {
 				yield return null;
 			}
 			Manipulator.SetCanDrop(true);
-			Manipulator.instance.Drop(throwing: true);
+			Manipulator.instance.Drop(true);
 			StartSprinkleMove(sprinklesRestingPosition.position, 2f);
 			sprinkles.rb.isKinematic = true;
 
@@ -466,7 +462,7 @@ public class JobGarden : SceneBehaviorJob {
 					if (sprinklesDialogue.InterruptWithClip(gardenScriptable.dialogue.wIfGrabbed) != null) {
 						sprinkles.ungrabbable = true;
 					}
-					Manipulator.instance.Drop(throwing: true);
+					Manipulator.instance.Drop(true);
 				}
 				if (!delayTrigger) {
 					if (!sprinklesDialogue.isPlaying) {
@@ -517,7 +513,7 @@ public class JobGarden : SceneBehaviorJob {
 					if (sprinklesDialogue.InterruptWithClip(gardenScriptable.dialogue.wIfGrabbed) != null) {
 						sprinkles.ungrabbable = true;
 					}
-					Manipulator.instance.Drop(throwing: true);
+					Manipulator.instance.Drop(true);
 				}
 				if (!sprinkleLine) {
 					// The first reaction is tied to sprinkleWaterTrigger. Later ones each depend
@@ -655,7 +651,7 @@ public class JobGarden : SceneBehaviorJob {
 			{
 				if(specialFlower.potHasBroken) 
 				{
-					if (specialFlower.isGrabbed) { Manipulator.instance.Drop(throwing: true); }
+					if (specialFlower.isGrabbed) { Manipulator.instance.Drop(true); }
 					PetalDestroyEffect();
 					VVR_HUB.instance.hasCompletedJob = true;
 					sprinklesDialogue.ForcePlayClipOverwrite(gardenScriptable.dialogue.cNOOOOO);
@@ -759,7 +755,7 @@ public class JobGarden : SceneBehaviorJob {
 			while (!greenhouseTrigger.playerInside && !specialFlower.potHasBroken) {
 				if (placingTrigger.objectInside || placingTriggerShed.objectInside || placingTriggerTableLeft.objectInside || placingTriggerTableBack.objectInside) {
 					if (specialFlower.myPot.isGrabbed || specialFlower.isGrabbed) {
-						Manipulator.instance.Drop(throwing: true);
+						Manipulator.instance.Drop(true);
 					}
 					specialFlower.myPot.smashVelocityMin = 0;
 					specialFlower.myPot.ungrabbable = true;
@@ -792,10 +788,10 @@ public class JobGarden : SceneBehaviorJob {
 					specialFlower.myPot.smashVelocityMin = 0;
 					specialFlower.myPot.ungrabbable = true;
 					if (specialFlower.myPot.isGrabbed || specialFlower.isGrabbed) {
-						Manipulator.instance.Drop(throwing: true);
+						Manipulator.instance.Drop(true);
 					}
 				} else if (specialFlower.isGrabbed) {
-					Manipulator.instance.Drop(throwing: true);
+					Manipulator.instance.Drop(true);
 				}
 
 				specialFlower.ungrabbable = true;

@@ -1,4 +1,4 @@
-using VVR_HUB;
+using static VVR_HUB;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;

@@ -2,7 +2,7 @@ using UnityEngine;
 
 
 using System.Collections.Generic;
-using VVR_HUB;
+using static VVR_HUB;
 
 /// <summary>
 /// Maps job states to review slots and gathers

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Edelweiss.Coroutine;
 using UnityEngine;
 using UnityEngine.UI;
-using EdelweissFix;
 
 //FULLY DOCUMENTED
 public class JobTumbleweedTwo : JobTumbleweed

@@ -1,15 +1,9 @@
 using UnityEngine;
-using SwarmShared;
-using EagerCore;
-using SwarmGame;
 using System.Collections.Generic;
 using System.Collections;
-using PolyVox;
 using System;
 
 using Random = UnityEngine.Random;
-using GvrAudio = GVR.Audio.GvrAudio;
-using GvrAudioSource = GVR.Audio.GvrAudioSource;
 
 using GVR.Gfx;
 
@@ -545,7 +539,7 @@ public class Kitchen : SceneBehaviorManager {
                 while(butterDialogueSource.isPlaying) {
                     // Feedback on toast may cut in only while the current line allows
                     // interruption; otherwise the judgment waits for the next line.
-                    if (toastPendingJudgment && tweakables.dialogue.cMainToastSoliloquy[i].mInterruptability != Dialogue.Interruptability.None) {
+                    if (toastPendingJudgment && tweakables.dialogue.cMainToastSoliloquy[i].mInterruptability != Interruptability.None) {
                         butterDialogueSource.InterruptWithClip(getToastFeedbackLine(lastToastEvaluation), true, false);
                         toastPendingJudgment = false;
                     }

@@ -1,4 +1,3 @@
-using Edelweiss.Tools;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -137,21 +136,21 @@ public class NarrativeSceneLoader : MonoBehaviour
         if(PersistentDataManager.GetSavedTutorialState() != TutorialLevelSequence.TutorialStates.Finished)
         {
             mToggleGroup.ToggleAtIndex(0); //Tutorial
-        } else if (PersistentDataManager.GetSavedHubState() == VVR_HUB.HubStates.Teleport_Only && PersistentDataManager.GetLastLoadedScene() == "VVR_LVL_JOBKITCHEN")
+        } else if (PersistentDataManager.GetSavedHubState() == VVR_HUB.HubStates.Intro && PersistentDataManager.GetLastLoadedScene() == "VVR_LVL_JOBKITCHEN")
         {
             mToggleGroup.ToggleAtIndex(1); //Kitchen
         } 
-        else if (PersistentDataManager.GetSavedHubState() == VVR_HUB.HubStates.Teleport_Only && PersistentDataManager.GetLastLoadedScene() == "VVR_LVL__BACKSTAGE")
+        else if (PersistentDataManager.GetSavedHubState() == VVR_HUB.HubStates.Intro && PersistentDataManager.GetLastLoadedScene() == "VVR_LVL__BACKSTAGE")
         {
             mToggleGroup.ToggleAtIndex(2); //Backstage
         }
-        else if (PersistentDataManager.GetSavedHubState() == VVR_HUB.HubStates.Teleport_Only)
+        else if (PersistentDataManager.GetSavedHubState() == VVR_HUB.HubStates.Intro)
         {
             mToggleGroup.ToggleAtIndex(3); //HUB, Teleport Only
         }
         
         
-        else if (PersistentDataManager.GetJobState() == VVR_HUB.JobStates.NONE) 
+        else if (PersistentDataManager.GetJobState() == VVR_HUB.JobStates.Garden) 
         {
             mToggleGroup.ToggleAtIndex(4); //Blank State
         } else if(PersistentDataManager.GetJobState() == VVR_HUB.JobStates.Sunset)
@@ -167,7 +166,7 @@ public class NarrativeSceneLoader : MonoBehaviour
         {
             mToggleGroup.ToggleAtIndex(12); //Post-Mahir state
         }
-        else if (PersistentDataManager.GetHasBeenToArchives() == true && PersistentDataManager.GetArchiveState() == VVR_Archive.ArchiveStates.Sid)
+        else if (PersistentDataManager.GetHasBeenToArchives() == true && PersistentDataManager.GetArchiveState() == VVR_Archive.ArchiveStates.Bernice)
         {
             mToggleGroup.ToggleAtIndex(13); //Post-Sid state
         }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using VVR_HUB;
 
 /// <summary>
 /// Each doll is vacuumed in turn; the next one grows as the current one shrinks.

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using VVR_HUB;
 
 /// <summary>
 /// Variant with no click gate: every doll is consumable from the start and each one advances at

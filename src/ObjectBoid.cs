@@ -666,7 +666,7 @@ public class ObjectBoid : ObjectBase
                 {
                     // A target that is already whole (zero consumed or shaking) no longer needs
                     // building.
-                    if (targetConsumable.currentObjectState == VVRConsumable.objectState.zeroConsumed ||
+                    if (targetConsumable.currentObjectState == VVRConsumable.objectState.wholeStatic ||
                         targetConsumable.currentObjectState == VVRConsumable.objectState.wholeShaking)
                     {
                         controller.toConstruct.Remove(targetConsumable);

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using VRTK;
-using DarkTonic.MasterAudio;
 
 [RequireComponent(typeof(Butterfly))]
 public class ObjectButterfly : ObjectBase {

@@ -1,9 +1,5 @@
 using UnityEngine;
-using VRTK;
-using Rewired;
 using UnityEngine.Events;
-using Valve.VR.InteractionSystem;
-using DarkTonic.MasterAudio;
 
 public class ObjectChazLeg : ObjectBase{
 

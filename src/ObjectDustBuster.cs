@@ -1,8 +1,5 @@
 using UnityEngine;
 using System;
-using Rewired;
-using VRTK;
-using DarkTonic.MasterAudio;
 
 [RequireComponent(typeof(VVRConsumer))]
 public class ObjectDustBuster : ObjectBase

@@ -1,7 +1,4 @@
 using UnityEngine;
-using Rewired;
-using VRTK;
-using DarkTonic.MasterAudio;
 
 [RequireComponent(typeof(VVRConsumer))]
 public class ObjectLeafBlower : ObjectBase

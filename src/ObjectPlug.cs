@@ -133,7 +133,7 @@ public class ObjectPlug : ObjectBase {
 		createJoint();
 
 		// The player's grab is dropped at the end so the joint alone holds the plug.
-		Manipulator.instance.Drop(bypassDuration:true);
+		Manipulator.instance.Drop(true);
 
 	}
 

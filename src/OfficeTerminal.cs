@@ -121,7 +121,7 @@ public class OfficeTerminal : MonoBehaviour
         for (int i = 0; i < consumableComponents.Length; i++)
         {
             // A consumable counts as full in either the full or the wholeShaking state.
-            if (consumableComponents[i].currentObjectState != VVRConsumable.objectState.full && consumableComponents[i].currentObjectState != VVRConsumable.objectState.wholeShaking)
+            if (consumableComponents[i].currentObjectState != VVRConsumable.objectState.wholeStatic && consumableComponents[i].currentObjectState != VVRConsumable.objectState.wholeShaking)
             {
                 isFull = false;
                 break;

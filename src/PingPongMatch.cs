@@ -1,5 +1,4 @@
 using System.Collections;
-using edu.vanderbilt.vuphoria.gorillacast;
 using UnityEngine;
 
 public class PingPongMatch : MonoBehaviour {

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using GVR.Gfx;
-using GVR.Events;
 
 /// <summary>
 /// Loading menu: fades in, optionally waits for the start button, shows a loading bar, and fades

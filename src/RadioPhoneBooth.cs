@@ -1,6 +1,5 @@
 using Edelweiss.Coroutine;
 using UnityEngine;
-using UnityEngine.PostProcessing;
 using UnityEngine.UI;
 using System.Collections;
 

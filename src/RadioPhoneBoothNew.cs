@@ -1,7 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using edu.vanderbilt.vuphoria.mobilecomputingcore;
-using edu.vanderbilt.vuphoria.templatescene;
 
 public class RadioPhoneBoothNew : SceneBehaviorManager {
   [SerializeField]

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using GVR.Events;
 using GVR.Gfx;
 
 //Holds references to everything needed to carry out a specific job,

@@ -552,7 +552,7 @@ public class Teleporter : MonoBehaviour
     {
         //Resets game object states
         teleportIndicator.SetActive(false);
-        if (Manipulator.instance.currentManipulatorMode == Manipulator.manipulatorMode.leash &&
+        if (Manipulator.instance.currentManipulatorMode == Manipulator.manipulatorMode.grab &&
             EagerMaster.instance.leashGrabbed != null)
         {
             CursorReticle.instance.cursorTransform.gameObject.SetActive(true);

@@ -2,12 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
-using GVR.Animation;
-using GVR.Globals;
-using DigitalOpus.MB.Core;
-using GVR.Events;
-using GVR.Events.ExtensionMethods;
-using GVR.VideoStreaming;
 
 /// <summary>
 /// Archive hub scene: reads saved archive progress and enables the matching story headsets, lights

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using GVR.Events;
-using GVR.Gfx;
 
 /// <summary>
 /// Moves the player between floors by sliding the elevator out along the shaft, swapping the active

@@ -330,7 +330,7 @@ public class VVR_HR : SceneBehaviorManager
         #region -------------- ACT 1 - Chaz Small Talk
         if (HRState == HRStates.TakeTheHeadset)
         {
-            yield return GlobalCoroutineContainer.SafeWaitForSeconds(2);
+            yield return GlobalCoroutineContainer.SafeWaitForSeconds(2, this);
 
             chazLargeDialogue.PlayClip(HRContent.dialogue.hHelloBee);
             chazLargeDialogue.PlayClip(HRContent.dialogue.hRestrictedArea);
@@ -480,7 +480,7 @@ public class VVR_HR : SceneBehaviorManager
                 {
                     if (returnLineCount == 0 && !chazLargeDialogue.isPlaying)
                     {
-                        yield return GlobalCoroutineContainer.SafeWaitForSeconds(1);
+                        yield return GlobalCoroutineContainer.SafeWaitForSeconds(1, this);
                         chazLargeDialogue.ForcePlayClipOverwrite(HRContent.dialogue.hReturnImStillCharging);
 
                         chazController.EyeLookAt(Camera.main.transform, 0, ChazController.eyeColor.Default);
@@ -490,7 +490,7 @@ public class VVR_HR : SceneBehaviorManager
                     }
                     else if (returnLineCount == 1 && !chazLargeDialogue.isPlaying)
                     {
-                        yield return GlobalCoroutineContainer.SafeWaitForSeconds(1);
+                        yield return GlobalCoroutineContainer.SafeWaitForSeconds(1, this);
                         chazLargeDialogue.ForcePlayClipOverwrite(HRContent.dialogue.hReturnISawYouReturning);
 
                         chazController.EyeLookAt(Camera.main.transform, 0, ChazController.eyeColor.Default);
@@ -647,7 +647,7 @@ public class VVR_HR : SceneBehaviorManager
                 yield return null;
             }
 
-            yield return GlobalCoroutineContainer.SafeWaitForSeconds(0.5f);
+            yield return GlobalCoroutineContainer.SafeWaitForSeconds(0.5f, this);
 
             while (chazLargeDialogue.isPlaying)
             {
@@ -656,7 +656,7 @@ public class VVR_HR : SceneBehaviorManager
 
             chazLargeDialogue.PlayClip(HRContent.dialogue.bWeLostPower);
 
-            yield return GlobalCoroutineContainer.SafeWaitForSeconds(2.5f);
+            yield return GlobalCoroutineContainer.SafeWaitForSeconds(2.5f, this);
 
             buttFlapLever.transform.GetChild(0).GetComponent<GvrAudioSource>().Play();
             chazLargeSource.Stop();
@@ -676,11 +676,11 @@ public class VVR_HR : SceneBehaviorManager
 
             buttFlapLever.isKinematic = false;
 
-            yield return GlobalCoroutineContainer.SafeWaitForSeconds(0.5f);
+            yield return GlobalCoroutineContainer.SafeWaitForSeconds(0.5f, this);
 
             chazHeadParent.StartPanicLooking();
 
-            yield return GlobalCoroutineContainer.SafeWaitForSeconds(2);
+            yield return GlobalCoroutineContainer.SafeWaitForSeconds(2, this);
 
             chazLargeDialogue.PlayClip(HRContent.dialogue.bWhatWasThat);
 
@@ -691,7 +691,7 @@ public class VVR_HR : SceneBehaviorManager
 
             chazHeadParent.StartLookingAtButtFlap();
 
-            yield return GlobalCoroutineContainer.SafeWaitForSeconds(0.5f);
+            yield return GlobalCoroutineContainer.SafeWaitForSeconds(0.5f, this);
             
             chazLargeDialogue.PlayClip(HRContent.dialogue.bVestibuleSensor);
             chazLargeDialogue.PlayClip(HRContent.dialogue.bPneumatics);
@@ -706,7 +706,7 @@ public class VVR_HR : SceneBehaviorManager
 
             chazLargeDialogue.ForcePlayClipOverwrite(HRContent.dialogue.bDontTouchyAnythingLaugh);
 
-            yield return GlobalCoroutineContainer.SafeWaitForSeconds(0.5f);
+            yield return GlobalCoroutineContainer.SafeWaitForSeconds(0.5f, this);
 
             // Forces the player to let go, so the first tug cannot break the flap.
             Manipulator.instance.Drop();
@@ -732,7 +732,7 @@ public class VVR_HR : SceneBehaviorManager
 
             buttFlapLever.GetComponent<GvrAudioSource>().Play();
 
-            yield return GlobalCoroutineContainer.SafeWaitForSeconds(1);
+            yield return GlobalCoroutineContainer.SafeWaitForSeconds(1, this);
 
             // The flap counts as broken once the hinge passes 50 degrees. The strain sound plays
             // only while the lever is held.
@@ -1020,10 +1020,10 @@ public class VVR_HR : SceneBehaviorManager
             chazController.EyeLookAt(Camera.main.transform, 0, ChazController.eyeColor.Thinking);
 
             startupSound.Play();
-            yield return GlobalCoroutineContainer.SafeWaitForSeconds(1);
+            yield return GlobalCoroutineContainer.SafeWaitForSeconds(1, this);
 
             chazController.EyeLookAt(Camera.main.transform, 0, ChazController.eyeColor.Default);
-            yield return GlobalCoroutineContainer.SafeWaitForSeconds(0.5f);
+            yield return GlobalCoroutineContainer.SafeWaitForSeconds(0.5f, this);
 
             brokenChaz.PlayClip(HRContent.dialogue.fBigSpill);
 
@@ -1066,7 +1066,7 @@ public class VVR_HR : SceneBehaviorManager
 
             brokenChaz.PlayClip(HRContent.dialogue.pAllINeedYouToDo);
 
-            yield return GlobalCoroutineContainer.SafeWaitForSeconds(10.5f);
+            yield return GlobalCoroutineContainer.SafeWaitForSeconds(10.5f, this);
 
             canGrabCores = false;
 
@@ -1095,7 +1095,7 @@ public class VVR_HR : SceneBehaviorManager
                 yield return null;
             }
 
-            yield return GlobalCoroutineContainer.SafeWaitForSeconds(1f);
+            yield return GlobalCoroutineContainer.SafeWaitForSeconds(1f, this);
 
             lerpTime = 0;
             while (lerpTime < lerpMax)
@@ -1119,7 +1119,7 @@ public class VVR_HR : SceneBehaviorManager
 
             brokenChaz.PlayClip(HRContent.dialogue.pListingNames);
 
-            yield return GlobalCoroutineContainer.SafeWaitForSeconds(1.25f);
+            yield return GlobalCoroutineContainer.SafeWaitForSeconds(1.25f, this);
 
             if (EagerMaster.instance.leashGrabbed != null)
             {
@@ -1436,7 +1436,7 @@ public class VVR_HR : SceneBehaviorManager
             spawnSound.transform.position = beetleChaz.transform.position;
             spawnSound.Play();
 
-            yield return GlobalCoroutineContainer.SafeWaitForSeconds(0.5f);
+            yield return GlobalCoroutineContainer.SafeWaitForSeconds(0.5f, this);
 
             count = 0;
 
@@ -1468,7 +1468,7 @@ public class VVR_HR : SceneBehaviorManager
                 mergeHeadset.gameObject.SetActive(true);
                 mergeHeadset.transform.position = beetleChazDialogue.transform.position + Vector3.up * 2;
 
-                yield return GlobalCoroutineContainer.SafeWaitForSeconds(0.25f);
+                yield return GlobalCoroutineContainer.SafeWaitForSeconds(0.25f, this);
 
                 beetleChazDialogue.PlayClip(HRContent.dialogue.mNowIsYourChanceInnocent);
 
@@ -1498,8 +1498,8 @@ public class VVR_HR : SceneBehaviorManager
 
                         // Keeps the headset 0.75 in front of the camera, with up to 0.025 of
                         // random jitter each frame so it seems to hover.
-                        mergeHeadset.transform.position = Utility.SELNEZOLerp(mergeHeadset.transform.position, Camera.main.transform.position + Camera.main.transform.forward * 0.75f + Random.insideUnitSphere * 0.025f, 2.5f);
-                        mergeHeadset.transform.rotation = Utility.SELNEZOLerp(mergeHeadset.transform.rotation, Camera.main.transform.rotation, 5f);
+                        mergeHeadset.transform.position = Utility.TCVRLerp(mergeHeadset.transform.position, Camera.main.transform.position + Camera.main.transform.forward * 0.75f + Random.insideUnitSphere * 0.025f, 2.5f);
+                        mergeHeadset.transform.rotation = Utility.TCVRLerp(mergeHeadset.transform.rotation, Camera.main.transform.rotation, 5f);
                     }
 
                     else
@@ -1771,7 +1771,7 @@ public class VVR_HR : SceneBehaviorManager
 
             activitudeShutdownSound.Play();
 
-            yield return GlobalCoroutineContainer.SafeWaitForSeconds(1);
+            yield return GlobalCoroutineContainer.SafeWaitForSeconds(1, this);
 
             humanUnionAnnouncer.Stop();
             humanUnionAnnouncer.clip = humanUnionCriticalError;
@@ -2064,7 +2064,7 @@ public class VVR_HR : SceneBehaviorManager
 
         // The hold is shortened by the fade-in time, so the total time before fading back equals
         // duration.
-        yield return GlobalCoroutineContainer.SafeWaitForSeconds(duration - eyeChangeSpeed);
+        yield return GlobalCoroutineContainer.SafeWaitForSeconds(duration - eyeChangeSpeed, this);
 
         startColor = mainEnv.sceneLightColor;
         startShadowColor = mainEnv.sceneShadowColor;

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using GVR.Events;
 using UnityEngine;
 using UnityEngine.UI;
 using Edelweiss.Coroutine;

@@ -392,7 +392,7 @@ public class VVR_Hernandez : SceneBehaviorManager {
 				}
 				
 				// The && binds tighter than ||, so a shaking weight qualifies even if disabled.
-				if(barbells[i].isActiveAndEnabled && consumable.currentObjectState == VVRConsumable.objectState.unconsumed
+				if(barbells[i].isActiveAndEnabled && consumable.currentObjectState == VVRConsumable.objectState.wholeStatic
 					|| consumable.currentObjectState == VVRConsumable.objectState.wholeShaking) {
 				
 					

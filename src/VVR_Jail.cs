@@ -61,7 +61,7 @@ public class VVR_Jail : SceneBehaviorManager {
 
         // The first visit, with job state jail and the hub still at its start state, gets the
         // intro and does not count as a capture.
-        if (jobState == VVR_HUB.JobStates.jail && PersistentDataManager.GetSavedHubState() == VVR_HUB.HubStates.start) {
+        if (jobState == VVR_HUB.JobStates.Garden && PersistentDataManager.GetSavedHubState() == VVR_HUB.HubStates.Intro) {
             JailIntro();
         }
         else {
@@ -312,7 +312,7 @@ public class VVR_Jail : SceneBehaviorManager {
         aestheticObject = PersistentDataManager.GetAestheticObject();
 
 
-        if (aestheticObject == TutorialLevelSequence.AestheticObjects.fish) {
+        if (aestheticObject == TutorialLevelSequence.AestheticObjects.Fish) {
             // This call comes right after iveBeenThining with no wait between them, so whether
             // both lines are heard depends on PlayClip.
             chazDialogueSource.PlayClip(tweakables.dialogue.aFish);

@@ -127,7 +127,7 @@ public class VVR_JobSnack : SceneBehaviorJob
 			{
 				// Lines marked InterruptOnly are never cut off by feedback; the judgment waits for
 				// a later critique line.
-				if ( toastPendingJudgment && tweakables.dialogue.Critiques[ i ].mInterruptability != DialogueManager.Interruptability.InterruptOnly )
+				if ( toastPendingJudgment && tweakables.dialogue.Critiques[ i ].mInterruptability != Interruptability.None )
 				{
 					butterDialogueSource.InterruptWithClip( getToastFeedbackLine( lastToastEvaluation ), true, false );
 					toastPendingJudgment = false;

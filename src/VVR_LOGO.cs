@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using GVR.Events;
 
 /// <summary>
 /// Intro logo sequence that preloads VVR_ROOT in the background and activates it only after the

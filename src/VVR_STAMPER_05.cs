@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using GVR.Events;
-using GVR.Events.ExtensionMethods;
 
 /// <summary>
 /// Powers down all three swarms once, the first frame the water trigger is satisfied.

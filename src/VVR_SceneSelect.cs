@@ -31,7 +31,7 @@ public class VVR_SceneSelect : SceneBehaviorManager
     NarrativeSceneLoader loader;
 
     [SerializeField]
-    UnderhubHeadsetWrangler grabberControlRoom;
+    HeadsetGrabber grabberControlRoom;
 
     [SerializeField]
     TextMesh versionNumber;

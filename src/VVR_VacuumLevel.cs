@@ -321,7 +321,7 @@ public class VVR_VacuumLevel : SceneBehaviorJob
             }
             for (int i = 0; i < mugs.Length; ++i)
             {
-                if (mugs[i].currentObjectState != VVRConsumable.objectState.full)
+                if (mugs[i].currentObjectState != VVRConsumable.objectState.wholeStatic)
                 {
                     continueSequence = true;
                 }
@@ -440,7 +440,7 @@ public class VVR_VacuumLevel : SceneBehaviorJob
 
             for (int i = 0; i < flamingos.Length; ++i)
             {
-                if (flamingos[i].currentObjectState == VVRConsumable.objectState.wholeShaking || flamingos[i].currentObjectState == VVRConsumable.objectState.full)
+                if (flamingos[i].currentObjectState == VVRConsumable.objectState.wholeShaking || flamingos[i].currentObjectState == VVRConsumable.objectState.wholeStatic)
                 {
                     filledFlamingos = true;
                 }

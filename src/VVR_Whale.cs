@@ -81,7 +81,7 @@ public class VVR_Whale : SceneBehaviorManager
     {
         // Any archive state other than Brandon means the whale was already restored on an earlier
         // visit.
-        if (PersistentDataManager.GetArchiveState() != VVR_Archive.ArchiveStates.Brandon)
+        if (PersistentDataManager.GetArchiveState() != VVR_Archive.ArchiveStates.Bernice)
         {
             secondVisit = true;
             return;
@@ -105,7 +105,7 @@ public class VVR_Whale : SceneBehaviorManager
         // Only the first barnacle's material is read; all barnacles are assumed to share it.
         barnacleMaterial = barnacles[0].GetComponent<Renderer>().sharedMaterial;
 
-        if (PersistentDataManager.GetArchiveState() != VVR_Archive.ArchiveStates.Brandon)
+        if (PersistentDataManager.GetArchiveState() != VVR_Archive.ArchiveStates.Bernice)
         {
             secondVisit = true;
         }
@@ -650,7 +650,7 @@ public class VVR_Whale : SceneBehaviorManager
         {
             // A barnacle counts as vacuumed once it has left both the idle and whole-shaking
             // states.
-            if (barnacles[i].currentObjectState != VVRConsumable.objectState.idle && barnacles[i].currentObjectState != VVRConsumable.objectState.wholeShaking)
+            if (barnacles[i].currentObjectState != VVRConsumable.objectState.wholeStatic && barnacles[i].currentObjectState != VVRConsumable.objectState.wholeShaking)
             {
                 count++;
             }

@@ -1,0 +1,1 @@
+public enum FaceGrapplerState { searching, grappling, disabled }

@@ -1,0 +1,61 @@
+// Stand-in for the engine's Collision, ContactPoint, RaycastHit and QueryTriggerInteraction.
+namespace UnityEngine
+{
+    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
+
+    public struct ContactPoint
+    {
+        internal Vector3 m_Point, m_Normal;
+        internal Collider m_This, m_Other;
+        internal float m_Separation;
+        public Vector3 point { get { return m_Point; } }
+        // Points from the other collider toward this one.
+        public Vector3 normal { get { return m_Normal; } }
+        public Collider thisCollider { get { return m_This; } }
+        public Collider otherCollider { get { return m_Other; } }
+        public float separation { get { return m_Separation; } }
+    }
+
+    // What a collision message tells one side about the other: its collider and body, the velocity of the other
+    // relative to this side, and the contact.
+    public class Collision
+    {
+        internal Collider m_Collider;
+        internal Rigidbody m_Rigidbody;
+        internal Vector3 m_RelativeVelocity;
+        internal ContactPoint[] m_Contacts = new ContactPoint[0];
+
+        public Collider collider { get { return m_Collider; } }
+        public Rigidbody rigidbody { get { return m_Rigidbody; } }
+        public Transform transform { get { return m_Rigidbody != null ? m_Rigidbody.transform : m_Collider != null ? m_Collider.transform : null; } }
+        public GameObject gameObject { get { return m_Rigidbody != null ? m_Rigidbody.gameObject : m_Collider != null ? m_Collider.gameObject : null; } }
+        public Vector3 relativeVelocity { get { return m_RelativeVelocity; } }
+        public ContactPoint[] contacts { get { return m_Contacts; } }
+    }
+
+    public struct RaycastHit
+    {
+        Vector3 m_Point, m_Normal;
+        float m_Distance;
+        Collider m_Collider;
+
+        internal RaycastHit(Collider c, Vector3 point, Vector3 normal, float distance)
+        {
+            m_Collider = c; m_Point = point; m_Normal = normal; m_Distance = distance;
+        }
+
+        public Vector3 point { get { return m_Point; } set { m_Point = value; } }
+        public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
+        public float distance { get { return m_Distance; } set { m_Distance = value; } }
+        public Collider collider { get { return m_Collider; } }
+        public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
+        public Transform transform
+        {
+            get
+            {
+                Rigidbody rb = rigidbody;
+                return rb != null ? rb.transform : m_Collider != null ? m_Collider.transform : null;
+            }
+        }
+    }
+}
