@@ -11,6 +11,25 @@ public static class BootScenes
     public static void Register()
     {
         EngineHost.RegisterScene("VVR_LOGO", BuildLogo);
+        EngineHost.RegisterScene("VVR_ROOT", RootScene.Build);
+        foreach (string level in EagerScenes.sceneNames)
+        {
+            string name = level;
+            EngineHost.RegisterScene(name, () => Level(name));
+        }
+    }
+
+    // Scenes the saved progress can stand on: a level saves itself as the last scene when activated.
+    static readonly string[] checkpoints = { "VVR_LVL_JOBKITCHEN", EagerScenes.backstageLevel };
+
+    // A level scene's root object with its EagerScene; a level's own objects go under it. The underhub scenes
+    // are the admin's.
+    public static EagerScene Level(string sceneName)
+    {
+        GameObject root = Make(sceneName);
+        EagerScene scene = Add<EagerScene>(root, "sceneName", sceneName, "playerPos", Vector3.zero,
+            "isCheckpoint", System.Array.IndexOf(checkpoints, sceneName) >= 0, "adminScene", sceneName.StartsWith("VVR_UNDERHUB_"));
+        return scene;
     }
 
     // The first scene: the camera, the fade quad in front of it, and the two logos.

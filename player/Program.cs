@@ -25,7 +25,8 @@ public static class Program
         while (!EngineHost.QuitRequested && (line = Console.In.ReadLine()) != null)
             if (!ControllerInput.Apply(line)) Console.Error.WriteLine("player: not understood: " + line);
         EngineHost.Seconds(after);
-        Console.WriteLine("player: stopped at game time " + Time.time.ToString("0.00") + "s; active scene " + SceneManager.GetActiveScene().name);
+        string stack = EagerScenes.instance == null ? "-" : string.Join(" > ", EagerScenes.instance.sceneSequence);
+        Console.WriteLine("player: stopped at game time " + Time.time.ToString("0.00") + "s; active scene " + SceneManager.GetActiveScene().name + "; headset stack " + stack);
         return 0;
     }
 }

@@ -14,7 +14,13 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
         public static void LogError(object message) { Write(LogType.Error, message); }
         public static void LogError(object message, Object context) { Write(LogType.Error, message); }
-        public static void LogException(Exception exception) { Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace); }
+        public static void LogException(Exception exception)
+        {
+            string stack = exception.StackTrace ?? "";
+            string[] lines = stack.Split('\n');
+            string first = lines[0].Trim() + (lines.Length > 1 && lines[0].Contains("UnityEngine.") ? " " + lines[1].Trim() : "");
+            Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message + (first.Length > 0 ? " (" + first + ")" : ""), stack);
+        }
         public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }

@@ -111,7 +111,9 @@ namespace UnityEngine
             List<Component> list = new List<Component>(deferred);
             deferred.Clear();
             foreach (Component c in list) c.pendingActivation = false;
-            foreach (Component c in list) Refresh(c);
+            // The engine's own components are in place before any script wakes, as in a scene load.
+            foreach (Component c in list) if (!(c is MonoBehaviour)) Refresh(c);
+            foreach (Component c in list) if (c is MonoBehaviour) Refresh(c);
         }
 
         // Brings a component's Awake/OnEnable/OnDisable in line with its object's state. Scripts get the messages;
