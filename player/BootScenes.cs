@@ -22,10 +22,12 @@ public static class BootScenes
     // Scenes the saved progress can stand on: a level saves itself as the last scene when activated.
     static readonly string[] checkpoints = { "VVR_LVL_JOBKITCHEN", EagerScenes.backstageLevel };
 
-    // A level scene's root object with its EagerScene; a level's own objects go under it. The underhub scenes
+    // A level scene's objects: its root object with its EagerScene; a level's own objects go under it. The underhub scenes
     // are the admin's.
     public static EagerScene Level(string sceneName)
     {
+        // Every level holds a loader, so that a level started on its own brings in VVR_ROOT.
+        Add<EagerMasterLoader>(Make("Loader", Make("EagerMasterLoader").transform));
         GameObject root = Make(sceneName);
         EagerScene scene = Add<EagerScene>(root, "sceneName", sceneName, "playerPos", Vector3.zero,
             "isCheckpoint", System.Array.IndexOf(checkpoints, sceneName) >= 0, "adminScene", sceneName.StartsWith("VVR_UNDERHUB_"));
