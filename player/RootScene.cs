@@ -134,9 +134,16 @@ public static class RootScene
         blackHoleGO.layer = LayerMask.NameToLayer("Vacuum");
         GameObject sphere = Make("Sphere", blackHoleGO.transform);
         Visual(sphere, "BlackHole");
-        VVRConsumer consumer = Add<VVRConsumer>(blackHoleGO);
+        // The nozzle's reach: a trigger sphere on a child, which the vacuum switches on when it is held.
+        GameObject nearFood = Make("NearFoodTrigger", blackHoleGO.transform);
+        nearFood.layer = blackHoleGO.layer;
+        SphereCollider nearFoodTrigger = nearFood.AddComponent<SphereCollider>();
+        nearFoodTrigger.radius = 1.5f;
+        nearFoodTrigger.isTrigger = true;
+        VVRConsumer consumer = Add<VVRConsumer>(blackHoleGO, "_nearFoodTrigger", nearFoodTrigger);
         Transform sfx = blackHoleGO.transform;
         Add<ObjectBlackHole>(blackHoleGO, "vacConsumer", consumer, "sphereHolder", sphere,
+            "_suctionForceDistanceCurve", Fall(), "_shakeRangeCurve", Rise(),
             "particleIn", Make("ParticlesIn", sfx).AddComponent<ParticleSystem>(), "particleOut", Make("ParticlesOut", sfx).AddComponent<ParticleSystem>(),
             "blackHoleMat", sphere.GetComponent<MeshRenderer>().sharedMaterial,
             "vacOnSFX", Sfx(sfx, "VacOn"), "vacHumLoopSFX", Loop(sfx, "VacHum"), "vacOffSFX", Sfx(sfx, "VacOff"),
@@ -298,9 +305,10 @@ public static class RootScene
             "fpsTextField", Make("FpsText", logGO.transform).AddComponent<UnityEngine.UI.Text>(),
             "logTextScroller", Make("LogScroll", logGO.transform).AddComponent<UnityEngine.UI.ScrollRect>());
 
+        // The interface's buttons and its grab handle sit on its panel, hidden with it.
         GameObject ifGO = Make("VVRDebugInterface");
         GameObject panel = Make("InterfaceParent", ifGO.transform);
-        GameObject handleGO = Make("DebugHandle", ifGO.transform);
+        GameObject handleGO = Make("DebugHandle", panel.transform);
         handleGO.AddComponent<BoxCollider>();
         handleGO.AddComponent<Rigidbody>().useGravity = false;
         Add<ObjectBase>(handleGO);
@@ -314,9 +322,9 @@ public static class RootScene
 
         GameObject dbg = Make("VVRDebug");
         Add<VVRDebug>(dbg, "logDisplay", log, "debugInterface", debugInterface,
-            "debugButton1", Button("DebugButton1", dbg.transform, Vector3.zero), "debugButton2", Button("DebugButton2", dbg.transform, Vector3.right),
-            "dialogueSpeedUpToggle", Toggle("SpeedUpToggle", dbg.transform), "debugToggle1", Toggle("DebugToggle1", dbg.transform),
-            "debugToggle2", Toggle("DebugToggle2", dbg.transform));
+            "debugButton1", Button("DebugButton1", panel.transform, new Vector3(-0.5f, 0.3f, 0)), "debugButton2", Button("DebugButton2", panel.transform, new Vector3(0.5f, 0.3f, 0)),
+            "dialogueSpeedUpToggle", Toggle("SpeedUpToggle", panel.transform), "debugToggle1", Toggle("DebugToggle1", panel.transform),
+            "debugToggle2", Toggle("DebugToggle2", panel.transform));
     }
 
     public static ObjectToggle Toggle(string name, Transform parent)

@@ -116,13 +116,28 @@ public abstract class World : IDisposable
         GvrArmModel.Instance.wristRotation = q;
     }
 
+    // Points at the object and waits until the leash ray is on it (the cursor shows its status).
+    protected static void Aim(GameObject target)
+    {
+        PointAt(target.transform.position);
+        Assert.True(EngineHost.Until(() => Manipulator.instance.hitObjectBase != null && Manipulator.instance.hitObjectBase.gameObject == target, 2f));
+    }
+
     // Points at the object, clicks, and waits until the leash holds it.
     protected static void Grab(GameObject target)
     {
-        PointAt(target.transform.position);
-        Assert.True(EngineHost.Until(() => Manipulator.instance.currentGrabbableStatus == Manipulator.grabbableStatus.grabbable, 2f));
+        Aim(target);
+        Assert.Equal(Manipulator.grabbableStatus.grabbable, Manipulator.instance.currentGrabbableStatus);
         Click();
         Assert.True(Manipulator.instance.isGrabbing());
+    }
+
+    // Points at a button and clicks it.
+    protected static void Press(Component button)
+    {
+        Aim(button.gameObject);
+        Assert.Equal(Manipulator.grabbableStatus.button, Manipulator.instance.currentGrabbableStatus);
+        Click();
     }
 
     // A finger swipe on the touchpad from one point to another over a few frames, then lifted.
