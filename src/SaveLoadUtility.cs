@@ -45,6 +45,7 @@ public class SaveLoadUtility
 				{
 				}
 			}
+			saveFile.Close();
 
 			if (obj != null)
 			{
@@ -55,8 +56,6 @@ public class SaveLoadUtility
 				Debug.Log("<color=magenta>Loaded data failed VVR_SAVEDATA cast! Replacing with default data</color>");
 				obj = resetDataOnDisk();
 			}
-		 
-			saveFile.Close();
 		}
 		else
 		{
