@@ -70,7 +70,7 @@ public class EnumSwitchObject : ObjectBase
     {
         anglesToOptions = new Dictionary<float, TextMesh>();
         // Span of the arc in radians. With startAngle 0 and endAngle 90, a is less than b, so the
-        // result is (-0 - pi/2) % 2pi = -pi/2.
+        // result is (0 - pi/2) % 2pi = -pi/2.
         float startEndAngle = clockwiseDeltaAngle((Mathf.PI/180f)*startAngle, (Mathf.PI/180f) * endAngle);
         for (int i = 0; i < options.Length; i++)
         {
@@ -253,9 +253,9 @@ public class EnumSwitchObject : ObjectBase
     {
         if(a < b)
         {
-            // This returns -(a + b) mod 2pi, not b - a; the label spread and step size are both
-            // built on this value.
-            float diff = (-a - b) % (Mathf.PI * 2f);
+            // Clockwise (negative) by the size of the arc, as in the branch below; the label
+            // spread and step size are both built on this value.
+            float diff = (a - b) % (Mathf.PI * 2f);
             return diff;
         } else
         {
