@@ -587,7 +587,7 @@ public class JobGarden : SceneBehaviorJob {
 			if (flowers.Count == 1) {
 				flowers[0].GetComponent<MeshFilter>().mesh = null;
 				specialFlower = flowers[0].GetComponent<ObjectPottable>();
-				while (flowers[0].GetComponent<ObjectPlant>() == null) {
+				while (flowers[0].GetComponent<ObjectPlant>() != null) {
 					yield return null;
 				}
 			} else {

@@ -134,7 +134,7 @@ public class JobReviewBrowsingInterface : MonoBehaviour {
 	IEnumerator ReviewScoreChange(float oldScore, float newScore ) {
 		// Steps by 0.1 every 0.35 seconds; rounding each step stops float drift from missing the
 		// target, e.g. 3.2 to 3.5 takes three steps.
-		while( Mathf.Abs( oldScore - newScore ) > .1f ) {
+		while( Mathf.Abs( oldScore - newScore ) > .05f ) {
 			if( newScore < oldScore ) {
 				oldScore -= 0.1f;
 			}

@@ -299,8 +299,9 @@ public class JobSunset : SceneBehaviorJob {
 					yield return null;
 				}
 				yield return GlobalCoroutineContainer.SafeWaitForSeconds (boatReactionTime, this);
-				// The state is set to completed here, but the completed block further down still
-				// runs. It pushes a bad review and calls CompleteJob a second time.
+				// The state is set to completed here, so the completed block further down starts too,
+				// but CompleteJob has already switched this scene off: that block waits paused until
+				// the hub destroys the scene, and its bad review and second CompleteJob never run.
 				mShipState = ShipState.completed;
                 // Send to review
                 if (thingsGrabbed <= 0) {
@@ -452,7 +453,7 @@ public class JobSunset : SceneBehaviorJob {
 		if (mShipState == ShipState.monologue1 && !rantingAboutSun) {
 			// The fifth grab gets no reaction clip, because the main loop plays the record-scratch
 			// branch for it.
-			if (thingsGrabbed != 5) {
+			if (thingsGrabbed != 4) {
 				// Play reaction to grabbing an item
 				int newRand = Random.Range (1, tweakables.dialogueOptions.grabReactions.Length - 1);
 				while (newRand == lastRand) {

@@ -57,8 +57,9 @@ public class ObjectWaterCan : ObjectBase {
 
     bool isPouring()
     {
-        // The spout counts as pouring once its forward vector is more than about 66 degrees from
-        // horizontal toward down, since the dot product with down exceeds 0.4.
+        // The spout counts as pouring once its forward vector is more than about 24 degrees below
+        // horizontal (within about 66 degrees of straight down), since the dot product with down
+        // exceeds 0.4.
         if (Vector3.Dot(spout.forward, -Vector3.up) > 0.4f)
             return true;
         return false;

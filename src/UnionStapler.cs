@@ -87,7 +87,10 @@ public class UnionStapler : MonoBehaviour
                 PersistentDataManager.MarkStamperMessageHeard();
                 break;
             case  StaplerLocation.Backstage:
-                // The Backstage message is not recorded as heard.
+                // The Backstage message is not recorded as heard. After Hernandez it is the union
+                // three call, and hearing it out completes union three.
+                if (VVR_HUB.instance != null && VVR_HUB.instance.postHernandez)
+                    PersistentDataManager.MarkUnion3Completed();
                 break;
             case StaplerLocation.Vacuum:
                 PersistentDataManager.MarkVacuumMessageHeard();

@@ -90,7 +90,7 @@ namespace UnityEngine
 
     public sealed class LineRenderer : Renderer
     {
-        List<Vector3> points = new List<Vector3>();
+        List<Vector3> points = new List<Vector3> { Vector3.zero, new Vector3(0, 0, 1) };
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
