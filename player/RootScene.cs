@@ -305,26 +305,31 @@ public static class RootScene
             "fpsTextField", Make("FpsText", logGO.transform).AddComponent<UnityEngine.UI.Text>(),
             "logTextScroller", Make("LogScroll", logGO.transform).AddComponent<UnityEngine.UI.ScrollRect>());
 
-        // The interface's buttons and its grab handle sit on its panel, hidden with it.
+        // The interface's grab handle sits on its panel, hidden with it; the buttons ride on the handle, which is
+        // put 4 m before the player when the interface shows, its grab bar above them.
         GameObject ifGO = Make("VVRDebugInterface");
         GameObject panel = Make("InterfaceParent", ifGO.transform);
         GameObject handleGO = Make("DebugHandle", panel.transform);
-        handleGO.AddComponent<BoxCollider>();
+        Transform face = handleGO.transform;
+        BoxCollider bar = handleGO.AddComponent<BoxCollider>();
+        bar.center = new Vector3(0, 0.6f, 0);
+        bar.size = new Vector3(1.2f, 0.2f, 0.2f);
         handleGO.AddComponent<Rigidbody>().useGravity = false;
         Add<ObjectBase>(handleGO);
         DebugInterfaceHandle handle = Add<DebugInterfaceHandle>(handleGO);
-        VVRDebugInterface debugInterface = Add<VVRDebugInterface>(ifGO, "saveNavLButton", Button("SaveNavL", panel.transform, new Vector3(-0.5f, 0, 0)),
-            "saveNavRButton", Button("SaveNavR", panel.transform, new Vector3(0.5f, 0, 0)),
-            "saveAndResetButton", Button("SaveAndReset", panel.transform, new Vector3(0, -0.3f, 0)),
-            "wipeAndResetButton", Button("WipeAndReset", panel.transform, new Vector3(0, -0.6f, 0)),
-            "saveSelectionDisplay", Make("SaveSelection", panel.transform).AddComponent<TextMesh>(), "interfaceParent", panel,
+        VVRDebugInterface debugInterface = Add<VVRDebugInterface>(ifGO, "saveNavLButton", Button("SaveNavL", face, new Vector3(-0.5f, 0, 0)),
+            "saveNavRButton", Button("SaveNavR", face, new Vector3(0.5f, 0, 0)),
+            "saveAndResetButton", Button("SaveAndReset", face, new Vector3(0, -0.3f, 0)),
+            "wipeAndResetButton", Button("WipeAndReset", face, new Vector3(0, -0.6f, 0)),
+            "saveSelectionDisplay", Make("SaveSelection", face).AddComponent<TextMesh>(), "interfaceParent", panel,
             "loadableSaveStates", new SaveDataScriptableObject[0], "debugHandle", handle);
 
         GameObject dbg = Make("VVRDebug");
         Add<VVRDebug>(dbg, "logDisplay", log, "debugInterface", debugInterface,
-            "debugButton1", Button("DebugButton1", panel.transform, new Vector3(-0.5f, 0.3f, 0)), "debugButton2", Button("DebugButton2", panel.transform, new Vector3(0.5f, 0.3f, 0)),
-            "dialogueSpeedUpToggle", Toggle("SpeedUpToggle", panel.transform), "debugToggle1", Toggle("DebugToggle1", panel.transform),
-            "debugToggle2", Toggle("DebugToggle2", panel.transform));
+            "debugButton1", Button("DebugButton1", face, new Vector3(-0.5f, 0.3f, 0)), "debugButton2", Button("DebugButton2", face, new Vector3(0.5f, 0.3f, 0)),
+            "dialogueSpeedUpToggle", Toggle("SpeedUpToggle", face), "debugToggle1", Toggle("DebugToggle1", face),
+            "debugToggle2", Toggle("DebugToggle2", face));
+        foreach (ObjectButton b in handleGO.GetComponentsInChildren<ObjectButton>(true)) b.transform.localScale = Vector3.one * 0.25f;
     }
 
     public static ObjectToggle Toggle(string name, Transform parent)

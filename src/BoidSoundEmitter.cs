@@ -114,13 +114,14 @@ public class BoidSoundEmitter : MonoBehaviour {
 	// Smoothly fade out volume to zero
 	private IEnumerator FadeOut(float time) {
 		// The lerp factor t grows as it lerps from the current volume, so the fade speeds up,
-		// reaches zero within about the given time, and then stops the source.
+		// reaches zero within about the given time, and then stops the source. A fade held while
+		// the emitter was back in the pool leaves the sound it plays now alone.
 		float t = 0f;
 		while (t <= 1f) {
 			t += Time.deltaTime / time;
 			mAudioSource.volume = Mathf.Lerp (mAudioSource.volume, 0f, t);
 			yield return null;
 		}
-		mAudioSource.Stop ();
+		if (!isPlaying) mAudioSource.Stop ();
 	}
 }

@@ -69,20 +69,21 @@ public class DialoguePlaybackInstance
 
     private bool interrupt(VVRDialogueSource owner, NPCDialogueClip clip)
     {
-        // The count is incremented before the restart check below, so interruptionCount < 1 is
-        // always false there and this path always pauses.
+        // The count is incremented before the restart check below, so the first interruption
+        // finds it at 1 there.
         interruptionCount++;
         // If there are no custom interrupts defined
         if (!mClipData.hasCustomInterrupts || mClipData.customInterruptTimes.Length < 1)
         {
             // Check if we can start over
-            if (playbackProgress == DialoguePlaybackProgress.playingSample && GetNormalizedPlaybackT() < maxResetLineDialogueCompletion && interruptionCount < 1)
+            if (playbackProgress == DialoguePlaybackProgress.playingSample && GetNormalizedPlaybackT() < maxResetLineDialogueCompletion && interruptionCount == 1)
             {
                 playbackProgress = DialoguePlaybackProgress.prePadding;
                 progressTime = 0f;
             }
-            // If we can't just stop progressing.
-            else
+            // If we can't just stop progressing. A line cut in its padding keeps its place in
+            // the padding, since paused resumes into the sample.
+            else if (playbackProgress == DialoguePlaybackProgress.playingSample)
             {
                 playbackProgress = DialoguePlaybackProgress.paused;
             }
@@ -239,8 +240,8 @@ public class DialoguePlaybackInstance
     }
 
     /// <summary>
-    /// Also sets playbackProgress as a side effect: prePadding when progress is before the first
-    /// segment, otherwise paused.
+    /// Leaves playbackProgress alone: interrupt pauses the line only when it takes the
+    /// interruption, so a refused or delayed one lets the line play on.
     /// </summary>
     private DialogueSegment findNearestCustomInterrupt()
     {
@@ -248,11 +249,9 @@ public class DialoguePlaybackInstance
 
         if (rightSegment.startTime > progressTime)
         {
-            playbackProgress = DialoguePlaybackProgress.prePadding;
             return mClipData.customInterruptTimes[0];
         }
 
-        playbackProgress = DialoguePlaybackProgress.paused;
         for (int i = 0; i < mClipData.customInterruptTimes.Length; i++)
         {
             DialogueSegment dia = mClipData.customInterruptTimes[i];

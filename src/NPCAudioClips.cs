@@ -137,8 +137,8 @@ public class DialogueScriptableObject : ScriptableObject
     public NPCDialogueClip dialogueClip;
 
     /// <summary>
-    /// Each segment runs from the previous end time to this one; the last segment instead starts at
-    /// its own end time and runs to endTime.
+    /// Each segment runs from the previous end time to this one; the last segment runs from the
+    /// previous end time to endTime.
     /// </summary>
     public static DialogueScriptableObject CreateDialogueScriptableObject(List<float> endTimes, float endTime, AudioClip newClip)
     {
@@ -163,7 +163,7 @@ public class DialogueScriptableObject : ScriptableObject
             }
             else if (i == endTimes.Count - 1)
             {
-                seg.startTime = endTimes[i];
+                seg.startTime = endTimes[i - 1];
                 seg.endTime = endTime;
             }
             interrupts.Add(seg);

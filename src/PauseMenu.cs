@@ -138,8 +138,11 @@ public class PauseMenu : MonoBehaviour {
         // Starts nothing while an eye animation is running or when the eyes are already in the
         // requested state, and returns null in both cases.
         if (eyeCoroutine == null && openEyes != eyeOpen) {
-            eyeCoroutine = StartCoroutine(AnimatePupils(openEyes, immediate));
-            return eyeCoroutine;
+            Coroutine started = StartCoroutine(AnimatePupils(openEyes, immediate));
+            // An immediate animation has already run to its end (clearing eyeCoroutine) when
+            // StartCoroutine returns, so it is not kept as the running one.
+            if (!immediate) eyeCoroutine = started;
+            return started;
         }
 
         return null;

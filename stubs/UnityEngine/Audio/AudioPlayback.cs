@@ -88,8 +88,10 @@ namespace UnityEngine
         public void Play(float delay)
         {
             if (clip == null) return;
+            // Play on a paused clip goes on from where it stands, as UnPause does.
+            if (!(playing && paused)) anchorPos = pendingPos;
             playing = true; paused = false;
-            anchorPos = pendingPos; pendingPos = 0f;
+            pendingPos = 0f;
             anchorTime = Now + Math.Max(0f, delay);
         }
 
