@@ -21,7 +21,7 @@ public static class RootScene
         // The player rig: the camera is the head, the controller hangs from the player by the arm model's pose.
         GameObject player = Make("Player");
         player.tag = "Player";
-        GameObject head = Make("Main Camera", player.transform);
+        GameObject head = Make("Camera", player.transform);
         head.tag = "MainCamera";
         head.AddComponent<Camera>();
         SphereCollider headCollider = head.AddComponent<SphereCollider>();

@@ -199,7 +199,7 @@ public class JobTumbleweedTwo : JobTumbleweed
 		//Wait for a few extra seconds.
 		yield return this.SafeWaitForSeconds(4.5f);
 
-		//Disable whistling, shift over to the backstage and start coroutine that derails Pete and Tumbleweed
+		//Disable whistling, derail Pete and Tumbleweed, then shift over to the backstage (GoToBackstage disables this job, which pauses this coroutine)
 		whistling = false;
 		// Activating the derailer also stops Reset from respawning anything from here on.
 		derailer.gameObject.SetActive(true);
@@ -214,7 +214,6 @@ public class JobTumbleweedTwo : JobTumbleweed
 		conveyor.GetComponent<AudioLoop>().Stop();
 		moonSparks.Play();
 		moonSparkSound.Play();
-		GoToBackstage();
 		// Derail bodies are released one by one, 0.75 s apart, so the total delay is 0.75 s times
 		// the list count.
 		for (int i = 0; i < derailRB.Count; i++)
@@ -237,6 +236,7 @@ public class JobTumbleweedTwo : JobTumbleweed
 		yield return this.SafeWaitForSeconds(1.5f);
 		lilPeteTalk.PlayClip(tumbleTwoContent.dialogue.groan);
 		JobReviewUtility.PushJobReview(VVR_HUB.JobStates.Tumbleweed2, goodReview.mReview);
+		GoToBackstage();
 		//Stop the respawn function that is no longer operational
 		respawn = false;
 		// Keeps the coroutine alive after the sequence ends instead of letting it finish.

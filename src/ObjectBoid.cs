@@ -98,8 +98,9 @@ public class ObjectBoid : ObjectBase
         }
     }
 
-    private void Awake()
+    protected override void Awake()
     {
+        base.Awake();
         // A boid placed unpowered starts as a dark, box-collided body. Gravity is left as set
         // unless startNoGrav is false.
         if (startPoweredOff == true)

@@ -26,7 +26,7 @@ public class ObjectBroom : ObjectBase {
 		    velocity = r.velocity.sqrMagnitude;
 		    if (!broomCanSweep)
 		    	return;
-			// Squared speed 4 gives a lerp factor of 0.25 per physics step.
+			// Squared speed 4 gives t = 0.25, which TCVRLerp takes per 60 fps frame: about 0.4% per physics step.
 			other.transform.localScale = Utility.TCVRLerp (other.transform.localScale, Vector3.zero, (0.25f * velocity) * 0.25f);
 			if (other.GetComponent<Renderer>().bounds.size.magnitude < 0.4f){
 				other.gameObject.SetActive(false);

@@ -25,7 +25,7 @@ public class ScatterTrigger : MonoBehaviour {
 				{
 					foreach(BoidController swarm in swarms)
 					{
-						swarm.ScatterSwarm(4,3);
+						GlobalCoroutineContainer.AddThread(swarm.ScatterSwarm(4,3), swarm);
 					}
 				}
 			
