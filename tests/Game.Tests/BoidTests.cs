@@ -94,6 +94,22 @@ public class BoidTests : BackstageWorld
         Assert.Equal(2f, swarm.neighborDist, 1);
     }
 
+    // The player's head walking into a chase zone sets the swarm chasing.
+    [Fact]
+    public void PlayerEnteringTheChaseZoneSetsTheSwarmChasing()
+    {
+        Field(2, ObjectBoid.behaviorMode.ambient, root =>
+        {
+            GameObject zone = Make("ChaseZone", root, new Vector3(0f, 0f, -3f));
+            Trigger(zone, 1f);
+            Add<ChaseTrigger>(zone, "aggroSwarm", swarm);
+        });
+        Assert.Equal(ObjectBoid.behaviorMode.ambient, swarm.swarmBehavior);
+        EagerMaster.instance.player.transform.position = new Vector3(0f, 0f, -3f);
+        EngineHost.Frames(2);
+        Assert.Equal(ObjectBoid.behaviorMode.chase, swarm.swarmBehavior);
+    }
+
     // A slow swarm 8 units off escalates on its timer: the backstage's timer sets it searching, two seconds later
     // chasing; the offices' timer sets it chasing on its conditional timer while the condition holds, else on its
     // search timer. On the failsafe the first boid is put just above and ahead of the player's head.
