@@ -679,7 +679,7 @@ public class EagerScenes : MonoBehaviour
 	public void GoToPauseScene()
 	{
 		if(pauseThread == null){
-			StartCoroutine( pauseSequence() );
+			pauseThread = StartCoroutine( pauseSequence() );
 		}
 	}
 
@@ -694,13 +694,14 @@ public class EagerScenes : MonoBehaviour
 			yield return new WaitForSeconds(0.1f);
 			pauseMenu.AnimateEyes(true);
 		}
+		pauseThread = null;
 	} 
 	#pragma warning restore
 
 	public void LeavePauseScene()
 	{
 		if(pauseThread == null){
-			StartCoroutine( unPauseSequence() );
+			pauseThread = StartCoroutine( unPauseSequence() );
 		}
 	}
 
@@ -712,6 +713,7 @@ public class EagerScenes : MonoBehaviour
 		yield return new WaitForSeconds(0.25f);
 		yield return pauseMenu.AnimateEyes(true);
 		EagerMaster.instance.ToggleManipulator(true);
+		pauseThread = null;
 	} 
 
 	public string GetSceneUnderCurrent()

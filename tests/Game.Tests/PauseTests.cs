@@ -80,6 +80,24 @@ public class PauseTests : World
         Assert.False(menu.blackSphere.activeSelf);
     }
 
+    // A second click while the pause is being left does not leave it twice: the hub opens once.
+    [Fact]
+    public void QuickSecondClickLeavesThePauseOnce()
+    {
+        StartInHub();
+        Press(pause);
+        Assert.True(EngineHost.Until(() => ActiveScene == "VVR_PAUSE", 3f));
+        EngineHost.Seconds(1.2f);
+        int hubOpened = 0;
+        EagerScenes.instance.OnSceneActivated += (now, before) => { if (now.sceneName == EagerScenes.hubLevel) hubOpened++; };
+        Click();
+        EngineHost.Seconds(0.2f);
+        Click();
+        Assert.True(EngineHost.Until(() => !EagerMaster.instance.manipulatorDisabled, 5f));
+        EngineHost.Seconds(2f);
+        Assert.Equal(1, hubOpened);
+    }
+
     // A line Chaz is saying in the hub stops when the player pauses (the hub is hidden) and goes on from where
     // it stopped once the player is back.
     [Fact]
