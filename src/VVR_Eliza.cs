@@ -257,7 +257,7 @@ public class VVR_Eliza : SceneBehaviorManager
             seaShells[i].gameObject.SetActive(false);
         }
         finalSeaShell.gameObject.SetActive(false);
-        finalSeaShellAnimator = finalSeaShell.GetComponentInChildren<Animator>();
+        finalSeaShellAnimator = finalSeaShell.GetComponentInChildren<Animator>(true);
         finalSeaShellAnimator.enabled = false;
         startPosition = elizaPositioner.transform.localPosition;
         // World offset from the anchor to the robot body, used to carry the body along when it is
@@ -498,8 +498,8 @@ public class VVR_Eliza : SceneBehaviorManager
 
                     // The greeting beat is chosen by how many areas were counted before this one,
                     // and the counter goes up only after the beat. The first counted area plays
-                    // section 02, the second plays 03, and so on. From the fourth area on, no
-                    // greeting plays.
+                    // section 02, the second plays 03, and so on; the fourth plays 05. The cave is
+                    // not counted, so at most four areas are counted and each one greets.
                     if(environmentsFilled < 4)
                     {
                         if (environmentsFilled == 0)
