@@ -292,9 +292,8 @@ public class ObjectDustBuster : ObjectBase
                         force = _suctionForceDistanceCurve.Evaluate(distanceLerp);
                         shakeforce = _shakeRangeCurve.Evaluate(distanceLerp);
                         directionFraction = Vector3.Dot(toSuctionOriginNormalized, vacConsumer.mouthTransform.forward);
-                        // SmoothStep from a value to itself returns 0 below the threshold and 1 at
-                        // or above it, so this acts as a hard field-of-view gate.
-                        closenessToRange = Mathf.SmoothStep(_suctionForceMaxFieldOfRange, _suctionForceMaxFieldOfRange, directionFraction);
+                        // A hard field-of-view gate: full force at or above the threshold, none below.
+                        closenessToRange = directionFraction >= _suctionForceMaxFieldOfRange ? 1f : 0f;
                         force *= closenessToRange;
                         forceWaver = Mathf.PerlinNoise(Time.time * 2, 0);
                         finalForce = force * forceWaver * _maxSuctionForce * blowForce;

@@ -164,7 +164,7 @@ public class ObjectMorphToHeadset : MonoBehaviour
 			{
 				headsetEyeRenderer.material = headsetEyeDarkMat;
 			}
-			yield return eyeFlickerPhaseTime;
+			yield return new WaitForSeconds(eyeFlickerPhaseTime);
 		}
 		
 		// The eye always ends lit, even for an odd flicker count.

@@ -54,6 +54,11 @@ public class RadioPhoneBooth : SceneBehaviorManager {
         Debug.Log(Vector3.zero * 0.5f);
     }
 
+    protected override void OnFirstTimeSceneActivated()
+    {
+        GlobalCoroutineContainer.AddThread(PhoneBoothSequence(), this);
+    }
+
     IEnumerator PhoneBoothSequence()
     {
         // Wait for object to be grabbed.

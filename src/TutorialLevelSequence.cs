@@ -226,8 +226,8 @@ public class TutorialLevelSequence : SceneBehaviorManager
         // unconditionally before the Headset stage.
         Teleporter.SetTeleportEnabled(false);
 
-        // Non-admin players cannot take the headset off until the Headset stage, or until line
-        // 1121 when that stage is skipped on resume.
+        // Non-admin players cannot take the headset off until the Headset stage, or until the
+        // re-enable before the Graduation stage when that stage is skipped on resume.
         if (!PersistentDataManager.GetHasAdmin())
         {
             HeadsetRemovalUIManager.instance.canRemove =false;
