@@ -140,7 +140,7 @@ public static class RootScene
         SphereCollider nearFoodTrigger = nearFood.AddComponent<SphereCollider>();
         nearFoodTrigger.radius = 1.5f;
         nearFoodTrigger.isTrigger = true;
-        VVRConsumer consumer = Add<VVRConsumer>(blackHoleGO, "_nearFoodTrigger", nearFoodTrigger);
+        VVRConsumer consumer = Add<VVRConsumer>(blackHoleGO, "_nearFoodTrigger", nearFoodTrigger, "mouthTransform", blackHoleGO.transform);
         Transform sfx = blackHoleGO.transform;
         Add<ObjectBlackHole>(blackHoleGO, "vacConsumer", consumer, "sphereHolder", sphere,
             "_suctionForceDistanceCurve", Fall(), "_shakeRangeCurve", Rise(),
@@ -219,7 +219,8 @@ public static class RootScene
     static void BuildHeadsetManager(GameObject headsetPrefab, GameObject farClip)
     {
         GameObject go = Make("EagerHeadsetManager");
-        GameObject parent = Make("HeadsetParent", go.transform);
+        // The headset parent rides on the camera (putting a headset on parents it there without moving it).
+        GameObject parent = Make("HeadsetParent", farClip.transform.parent);
         Transform start = Make("HeadsetStart", parent.transform, new Vector3(0, -0.1f, 0.5f)).transform;
         Transform middle = Make("HeadsetMiddle", parent.transform, new Vector3(0, 0, 0.25f)).transform;
         Transform end = Make("HeadsetEnd", parent.transform, new Vector3(0, 0, -0.05f)).transform;
