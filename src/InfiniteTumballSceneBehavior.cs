@@ -70,7 +70,7 @@ public class InfiniteTumballSceneBehavior : SceneBehaviorManager
     protected override void OnSceneActivated()
     {
 		base.OnSceneActivated();
-        EagerScenes.instance.LoadScenesUnderneathCurrentScene(new string[] { "VELNOVIK_UNDERHUB_07_INFINITETUMBALL" }, true);
+        EagerScenes.instance.LoadScenesUnderneathCurrentScene(new string[] { "VVR_UNDERHUB_07_INFINITETUMBALL" }, true);
 
         if (EagerScenes.instance.lastHeadsetRemoved != null)
         {
@@ -178,6 +178,7 @@ public class InfiniteTumballSceneBehavior : SceneBehaviorManager
     private void StartNewRound()
     {
         gameOn = true;
+        timeLimitOn = true;
         // ResetGame clears blowback flags but does not stop blowback coroutines already running.
         ResetGame();
 
