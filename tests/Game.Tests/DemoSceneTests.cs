@@ -10,17 +10,6 @@ using static TutorialScenes;
 
 public class DemoSceneTests : TutorialWorld
 {
-    // A headset for the scene, put on as a boid's hug or Chaz's access point sends it to the face.
-    static void PutOn(string scene)
-    {
-        Wait(() => EagerScenes.SceneIsLoaded(scene), 10f);
-        Headset h = EagerScenes.instance.CreateNewHeadset(scene);
-        h.transform.position = Camera.main.transform.position + Camera.main.transform.forward * 0.5f;
-        h.gameObject.SetActive(true);
-        h.StartAddingHeadset();
-        Wait(() => !EagerHeadsetManager.instance.isAddingHeadset && ActiveScene == scene, 5f);
-    }
-
     // The game started on a save in the scene; returns the game time the scene was shown.
     float StartShown(string scene)
     {
@@ -84,7 +73,7 @@ public class DemoSceneTests : TutorialWorld
 
         float inDream = -1f;
         EagerScenes.instance.OnSceneActivated += (now, before) => { if (inDream < 0f) inDream = Time.time; };
-        PutOn("VVR_BOID_DREAM");
+        PutOnAtFace("VVR_BOID_DREAM");
         EagerScene dream = EagerScenes.instance.activeScene;
         AudioLoop radioAI = Get<AudioLoop>(awaken, "radioAI");
         radioAI.Play();
@@ -232,7 +221,7 @@ public class DemoSceneTests : TutorialWorld
     {
         StartGame();
         EagerScenes.instance.LoadQueue("VVR_LVL_RADIOBAIT");
-        PutOn("VVR_LVL_RADIOBAIT");
+        PutOnAtFace("VVR_LVL_RADIOBAIT");
     }
 
     // The HR variant: once the neon sign has been in view, its bee flickers on and, a second and a half later, its

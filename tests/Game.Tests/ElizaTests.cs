@@ -160,7 +160,7 @@ public class ElizaTests : StoryWorld
         StartInArchive(VVR_Archive.ArchiveStates.Eliza);
         Assert.True(EngineHost.Until(() => EagerScenes.SceneIsLoaded(StoryKit.ElizaScene), 10f));
         if (lines != null) lines(room.content.dialogue);
-        PutOn(elizaHeadset);
+        PutOnByHand(elizaHeadset);
         Assert.True(EngineHost.Until(() => room.level.currentElizaState == VVR_Eliza.ElizaStates.ElizaBootingUp, 10f));
         SwitchTool();
         Click();

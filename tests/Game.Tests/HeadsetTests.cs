@@ -33,26 +33,6 @@ public class HeadsetTests : World
         Assert.True(EngineHost.Until(() => EagerScenes.SceneIsLoaded(scene), 5f));
     }
 
-    // The player grabs the headset with the leash (unless it hangs on it already) and reels it in with swipes
-    // down the touchpad until it is on.
-    static void PutOnByHand(Headset h)
-    {
-        if (EagerMaster.instance.leashGrabbed == null || EagerMaster.instance.leashGrabbed.gameObject != h.gameObject) Grab(h.gameObject);
-        for (int i = 0; i < 20 && !EagerHeadsetManager.instance.isAddingHeadset; i++)
-            Swipe(new Vector2(0.5f, 0.1f), new Vector2(0.5f, 0.9f));
-        string scene = h.sceneName;
-        Assert.True(EngineHost.Until(() => !EagerHeadsetManager.instance.isAddingHeadset && ActiveScene == scene, 5f));
-    }
-
-    // A headset for the scene, half a unit before the eyes, put on through the game's own call, as a boid's hug does.
-    static void PutOn(string scene)
-    {
-        Headset h = EagerScenes.instance.CreateNewHeadset(scene);
-        h.transform.position = Camera.main.transform.position + Camera.main.transform.forward * 0.5f;
-        h.StartAddingHeadset();
-        Assert.True(EngineHost.Until(() => !EagerHeadsetManager.instance.isAddingHeadset && ActiveScene == scene, 5f));
-    }
-
     static void Wrist(float pitch)
     {
         GvrArmModel.Instance.wristRotation = GvrArmModel.Instance.pointerRotation = Quaternion.Euler(pitch, 0, 0);
@@ -132,10 +112,10 @@ public class HeadsetTests : World
         StartGame();
         switch (situation)
         {
-            case "locked in": Load(Basic); PutOn(Basic); EagerHeadsetManager.SetLockPlayerInScene(true); break;
-            case "removal off": Load(Basic); PutOn(Basic); EagerHeadsetManager.SetCanRemoveHeadset(false); break;
-            case "jail below": PutOn(Jail); Load(Basic); PutOn(Basic); break;
-            case "admin scene below": Load("VVR_UNDERHUB_03_FAKEDROID"); PutOn("VVR_UNDERHUB_03_FAKEDROID"); Load(Basic); PutOn(Basic); break;
+            case "locked in": Load(Basic); PutOnAtFace(Basic); EagerHeadsetManager.SetLockPlayerInScene(true); break;
+            case "removal off": Load(Basic); PutOnAtFace(Basic); EagerHeadsetManager.SetCanRemoveHeadset(false); break;
+            case "jail below": PutOnAtFace(Jail); Load(Basic); PutOnAtFace(Basic); break;
+            case "admin scene below": Load("VVR_UNDERHUB_03_FAKEDROID"); PutOnAtFace("VVR_UNDERHUB_03_FAKEDROID"); Load(Basic); PutOnAtFace(Basic); break;
             case "admin player, admin scene below": Assert.True(EngineHost.Until(() => EagerScenes.instance.sceneSequence.Count == 6, 10f)); break;
         }
         List<string> stack = EagerScenes.instance.sceneSequence.ToList();
@@ -188,8 +168,8 @@ public class HeadsetTests : World
         Assert.True(EngineHost.Until(() => EagerScenes.instance.sceneSequence.Count == baseDepth, 10f));
         Load(Basic);
         Load(Psych);
-        PutOn(Basic);
-        PutOn(Psych);
+        PutOnAtFace(Basic);
+        PutOnAtFace(Psych);
 
         EagerScenes.instance.TakeOffAllHeadsets();
         EngineHost.Seconds(0.1f);
@@ -218,7 +198,7 @@ public class HeadsetTests : World
         StartGame();
         Load("VVR_LVL_JOBGARDEN");
         Load(EagerScenes.backstageLevel);
-        PutOn("VVR_LVL_JOBGARDEN");
+        PutOnAtFace("VVR_LVL_JOBGARDEN");
         EagerScene garden = EagerScenes.instance.activeScene;
 
         EagerScenes.instance.MergeScene(EagerScenes.backstageLevel);

@@ -193,16 +193,6 @@ public abstract class StoryWorld : World
         for (int i = 0; i < 20 && !until(); i++) Swipe(new Vector2(0.5f, 0.1f), new Vector2(0.5f, 0.9f));
     }
 
-    // The player grabs the headset once its scene is loaded, reels it to the face and waits until the scene shows.
-    protected static void PutOn(Headset h)
-    {
-        string scene = h.sceneName;
-        Assert.True(EngineHost.Until(() => EagerScenes.SceneIsLoaded(scene), 10f));
-        Grab(h.gameObject);
-        ReelIn(() => EagerHeadsetManager.instance.isAddingHeadset);
-        Assert.True(EngineHost.Until(() => !EagerHeadsetManager.instance.isAddingHeadset && ActiveScene == scene, 10f));
-    }
-
     // A swipe across the touchpad switches between the leash and the vacuum.
     protected static void SwitchTool()
     {
@@ -214,14 +204,7 @@ public abstract class StoryWorld : World
     protected static void Blow(Component at, float seconds = 1.2f)
     {
         PointAt(at.transform.position);
-        GvrController.TouchPos = new Vector2(0.5f, 0.2f);
-        GvrController.IsTouching = true;
-        EngineHost.Frames(3);
-        GvrController.ClickButton = true;
-        EngineHost.Seconds(seconds);
-        GvrController.ClickButton = false;
-        GvrController.IsTouching = false;
-        EngineHost.Frames(3);
+        HoldVacuum(false, seconds);
     }
 
     protected static bool Whole(VVRConsumable c)
@@ -414,7 +397,7 @@ public class HernandezTests : StoryWorld
         StartInArchive(VVR_Archive.ArchiveStates.Hernandez, save => { save.hernandezState = saved; save.hernandezRestorationMonologueIndex = monologueIndex; });
         Assert.True(EngineHost.Until(() => EagerScenes.SceneIsLoaded(StoryKit.HernandezScene), 10f));
         if (lines != null) lines(room.content.hernandezDialogue);
-        PutOn(hernandezHeadset);
+        PutOnByHand(hernandezHeadset);
     }
 
     static VVR_Hernandez.HernandezLevelState Saved { get { return PersistentDataManager.GetHernandezState(); } }
@@ -580,7 +563,7 @@ public class HernandezPostDeathTests : StoryWorld
     {
         StartInArchive(VVR_Archive.ArchiveStates.Eliza);
         Assert.Equal(PostDeath, hernandezHeadset.sceneName);
-        PutOn(hernandezHeadset);
+        PutOnByHand(hernandezHeadset);
         Assert.True(EngineHost.Until(() => c4.heard.Count > 0, 10f));
         Assert.Equal(new[] { "hernandezIsDeadGreeting" }, c4.heard);
     }

@@ -20,16 +20,6 @@ public abstract class TutorialWorld : World
     // The line a voice is playing now.
     protected static string Saying(VVRDialogueSource v) { AudioClip c = v.mAudioSource.clip; return v.mAudioSource.isPlaying && c != null ? c.name : null; }
 
-    // The player grabs the headset and reels it in with touchpad swipes until it goes on.
-    protected static void PutOnByHand(Headset h)
-    {
-        if (EagerMaster.instance.leashGrabbed == null || EagerMaster.instance.leashGrabbed.gameObject != h.gameObject) Grab(h.gameObject);
-        for (int i = 0; i < 20 && !EagerHeadsetManager.instance.isAddingHeadset; i++)
-            Swipe(new Vector2(0.5f, 0.1f), new Vector2(0.5f, 0.9f));
-        string scene = h.sceneName;
-        Wait(() => !EagerHeadsetManager.instance.isAddingHeadset && ActiveScene == scene, 5f);
-    }
-
     // The player points up at the head, holds the button and pulls the wrist down past 40 degrees, then lets go.
     protected static void TakeOffByHand()
     {

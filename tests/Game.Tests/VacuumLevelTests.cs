@@ -58,14 +58,7 @@ public class VacuumLevelTests : JobWorld
     static void Vacuum(Vector3 at, bool suck, float seconds)
     {
         PointAt(at);
-        GvrController.TouchPos = new Vector2(0.5f, suck ? 0.8f : 0.2f);
-        GvrController.IsTouching = true;
-        EngineHost.Frames(3);
-        GvrController.ClickButton = true;
-        EngineHost.Seconds(seconds);
-        GvrController.ClickButton = false;
-        GvrController.IsTouching = false;
-        EngineHost.Frames(3);
+        HoldVacuum(suck, seconds);
     }
 
     static void SwipeTool() { Swipe(new Vector2(0.9f, 0.5f), new Vector2(0.1f, 0.5f)); EngineHost.Frame(); }

@@ -30,14 +30,7 @@ public class VacuumTests : World
     // Holds the pad clicked at its bottom half (suck) or top half (blow) for a while, then lets go.
     static void Press(bool suck, float seconds)
     {
-        GvrController.TouchPos = new Vector2(0.5f, suck ? 0.8f : 0.2f);
-        GvrController.IsTouching = true;
-        EngineHost.Frame();
-        GvrController.ClickButton = true;
-        EngineHost.Seconds(seconds);
-        GvrController.ClickButton = false;
-        EngineHost.Frame();
-        GvrController.IsTouching = false;
+        HoldVacuum(suck, seconds);
         EngineHost.Seconds(0.5f);
     }
 

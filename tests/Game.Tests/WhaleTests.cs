@@ -67,14 +67,7 @@ public class WhaleTests : ArchiveWorld
         EngineHost.Seconds(0.5f);
         Swipe(new Vector2(0.1f, 0.5f), new Vector2(0.9f, 0.5f));
         EngineHost.Seconds(1f);
-        GvrController.TouchPos = new Vector2(0.5f, 0.8f);
-        GvrController.IsTouching = true;
-        EngineHost.Frame();
-        GvrController.ClickButton = true;
-        EngineHost.Seconds(seconds);
-        GvrController.ClickButton = false;
-        GvrController.IsTouching = false;
-        EngineHost.Frame();
+        HoldVacuum(true, seconds);
     }
 
     // Bernice talks (screens glowing) with two cables in; the player plugs the last: the clean music takes over, her

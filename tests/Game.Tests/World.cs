@@ -140,6 +140,44 @@ public abstract class World : IDisposable
         Click();
     }
 
+    // The player grabs the headset with the leash (unless it hangs on it already) and reels it in with swipes down
+    // the touchpad until it goes on and its scene shows.
+    protected static void PutOnByHand(Headset h)
+    {
+        string scene = h.sceneName;
+        Assert.True(EngineHost.Until(() => EagerScenes.SceneIsLoaded(scene), 10f));
+        if (EagerMaster.instance.leashGrabbed == null || EagerMaster.instance.leashGrabbed.gameObject != h.gameObject) Grab(h.gameObject);
+        for (int i = 0; i < 20 && !EagerHeadsetManager.instance.isAddingHeadset; i++)
+            Swipe(new Vector2(0.5f, 0.1f), new Vector2(0.5f, 0.9f));
+        Assert.True(EngineHost.Until(() => !EagerHeadsetManager.instance.isAddingHeadset && ActiveScene == scene, 10f));
+    }
+
+    // A headset for the scene half a unit before the eyes, sent to the face through the game's own call, as a boid's
+    // hug or Chaz's access point does.
+    protected static void PutOnAtFace(string scene)
+    {
+        Assert.True(EngineHost.Until(() => EagerScenes.SceneIsLoaded(scene), 10f));
+        Headset h = EagerScenes.instance.CreateNewHeadset(scene);
+        h.transform.position = Camera.main.transform.position + Camera.main.transform.forward * 0.5f;
+        h.gameObject.SetActive(true);
+        h.StartAddingHeadset();
+        Assert.True(EngineHost.Until(() => !EagerHeadsetManager.instance.isAddingHeadset && ActiveScene == scene, 5f));
+    }
+
+    // Holds the click with the thumb on the touchpad's lower half (suck) or upper half (blow), as the player works
+    // the vacuum, then lets go.
+    protected static void HoldVacuum(bool suck, float seconds)
+    {
+        GvrController.TouchPos = new Vector2(0.5f, suck ? 0.8f : 0.2f);
+        GvrController.IsTouching = true;
+        EngineHost.Frames(3);
+        GvrController.ClickButton = true;
+        EngineHost.Seconds(seconds);
+        GvrController.ClickButton = false;
+        GvrController.IsTouching = false;
+        EngineHost.Frames(3);
+    }
+
     // A finger swipe on the touchpad from one point to another over a few frames, then lifted.
     protected static void Swipe(Vector2 from, Vector2 to, int frames = 5)
     {
