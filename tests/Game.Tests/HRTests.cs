@@ -254,16 +254,8 @@ public class HRTests : World
         });
     }
 
-    // Takes the headset on the leash and reels it in to the face until its scene is shown.
-    public static void PutOn(Headset headset)
-    {
-        Grab(headset.gameObject);
-        for (int i = 0; i < 20 && ActiveScene != headset.sceneName; i++) Swipe(new Vector2(0.5f, 0.1f), new Vector2(0.5f, 0.9f));
-        Assert.True(EngineHost.Until(() => ActiveScene == headset.sceneName && !EagerHeadsetManager.instance.isAddingHeadset, 10f));
-    }
-
     // Holds the app button with the controller raised ahead, and lets go: the player glides to where the arc lands.
-    public static void TeleportAhead()
+    internal static void TeleportAhead()
     {
         PointAt(EagerMaster.instance.mainCamera.transform.position + new Vector3(0, 1, 1));
         GvrController.AppButton = true;
@@ -275,7 +267,7 @@ public class HRTests : World
 
     // Takes the thing on the leash (unless held) and swings the controller at a point until the thing gives, reeling
     // it in on the way when asked; lets go of what is left held when done (if asked).
-    public static void Pull(GameObject thing, System.Func<bool> gave, Vector3 toward, bool reel = false, bool letGo = false)
+    internal static void Pull(GameObject thing, System.Func<bool> gave, Vector3 toward, bool reel = false, bool letGo = false)
     {
         if (EagerMaster.instance.leashGrabbed == null || EagerMaster.instance.leashGrabbed.gameObject != thing) Grab(thing);
         for (int i = 0; i < 20 && !gave(); i++)
@@ -324,7 +316,7 @@ public class HRTests : World
         Hub();
         StartIn("VVR_LVL__HUB");
         Assert.True(EngineHost.Until(() => hrHeadset.gameObject.activeInHierarchy && EagerScenes.SceneIsLoaded(HR), 30f));
-        PutOn(hrHeadset);
+        PutOnByHand(hrHeadset);
         Assert.Equal(new[] { "VVR_LVL__HUB", HR }, EagerScenes.instance.sceneSequence.GetRange(EagerScenes.instance.sceneSequence.Count - 2, 2));
         Assert.Equal(VVR_HR.HRStates.TakeTheHeadset, State);
         Assert.Equal(System.DateTime.Now.ToString("MM/dd/") + (System.DateTime.Now.Year + 12), hr.worldTime.text);

@@ -1,3 +1,4 @@
+using System.Linq;
 // The hub (VVR_LVL__HUB): Chaz hands over the headset of the saved job and a finished job advances the job state;
 // the intro, reprimands, jail returns, union three, the HR headset and the clear-data buttons. JobKit holds what the
 // levels' tests share (content assets with placeholder clips, Chaz, voices, props, headsets); JobWorld the job moves.
@@ -335,6 +336,21 @@ public class HubScene
 
 public class HubTests : JobWorld
 {
+    // Each job state leads to its own job's scene: the hub's list of job scenes is indexed by the state's number,
+    // which the save stores.
+    [Fact]
+    public void EveryJobStateNamesItsJobsScene()
+    {
+        GameObject held = new GameObject("Hub");
+        held.SetActive(false);
+        string[] names = Get<string[]>(held.AddComponent<VVR_HUB>(), "jobNames");
+        Assert.Equal(new[] { "VVR_LVL_JOBGARDEN", "VVR_LVL_JOBSUNSET", "VVR_LVL_JOBTUMBLEWEED_ONE", "VVR_LVL_VACUUM", "VVR_LVL_JOBSNACK",
+            "VVR_LVL_JOBGARDEN_NIGHT", "VVR_LVL_JOBTUMBLEWEED_TWO", "VVR_LVL_JOBENDLESSDESIRE" },
+            new[] { VVR_HUB.JobStates.Garden, VVR_HUB.JobStates.Sunset, VVR_HUB.JobStates.Tumbleweed1, VVR_HUB.JobStates.Union2Vacuum,
+                VVR_HUB.JobStates.ButterSnack, VVR_HUB.JobStates.GardenNight, VVR_HUB.JobStates.Tumbleweed2, VVR_HUB.JobStates.LOOP }.Select(j => names[(int)j]));
+        Assert.Equal(names.Length, System.Enum.GetValues(typeof(VVR_HUB.JobStates)).Length);
+    }
+
     // A plain job level whose manager is the job base class.
     void PlainJob(string name) { Level(name, scene => Add<SceneBehaviorJob>(scene.gameObject)); }
 

@@ -117,7 +117,7 @@ public class MergeEndingTests : World
         StartIn("VVR_ACTIVITUDE_HR");
         Assert.True(EngineHost.Until(() => hr.mergeHeadset.gameObject.activeInHierarchy && HRScene.Saying(hr.beetleChaz) == hr.content.dialogue.mNowIsYourChanceInnocent.clip, 60f));
         EngineHost.Seconds(3f);
-        HRTests.PutOn(hr.mergeHeadset.GetComponent<Headset>());
+        PutOnByHand(hr.mergeHeadset.GetComponent<Headset>());
         Assert.False(EagerScenes.SceneIsLoaded("VVR_ACTIVITUDE_HR"));
         Assert.True(EagerMaster.instance.manipulatorDisabled);
         Assert.True(EngineHost.Until(() => HRScene.Saying(merge.coreVoice) != null, 5f));

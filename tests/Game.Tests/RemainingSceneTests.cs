@@ -30,6 +30,30 @@ public class RemainingSceneTests : BackstageWorld
         Assert.True(VVR_HUB.instance.wasInBackstage);
     }
 
+    // The psych job's timer runs on the coroutine container, which holds it while its scene is hidden: the player
+    // puts on another headset two seconds in and stays away long past five; only once the headset is off again does
+    // the job go on to the backstage.
+    [Fact]
+    public void PsychTimerIsHeldWhileThePlayerIsAwayAndGoesOnAfter()
+    {
+        Level("VVR_LVL_PSYCH", scene =>
+        {
+            Lights(scene);
+            Add<JobPsych>(scene.gameObject);
+        });
+        Level("VVR_LVL__BACKSTAGE", scene => BuildBackstage(scene));
+        StartJob("VVR_LVL_PSYCH", VVR_HUB.JobStates.Garden);
+        EngineHost.Seconds(2f);
+        EagerScenes.instance.LoadQueue("VVR_LVL_FAUST");
+        PutOnAtFace("VVR_LVL_FAUST");
+        EngineHost.Seconds(10f);
+        Assert.Equal("VVR_LVL_FAUST", ActiveScene);
+        Assert.Equal(new[] { "VVR_LVL__HUB", "VVR_LVL_PSYCH", "VVR_LVL_FAUST" }, EagerScenes.instance.sceneSequence);
+        EagerHeadsetManager.instance.RemoveHeadset(true);
+        Assert.True(EngineHost.Until(() => ActiveScene == "VVR_LVL_PSYCH", 2f));
+        Assert.True(EngineHost.Until(() => ActiveScene == "VVR_LVL__BACKSTAGE", 4f));
+    }
+
     // The beetle ball: Chaz rides it, the ball rolls the way his head leans from its centre, and his ground is put on
     // the ball's surface under his head; its logic keeps the ball's big player collider on the player.
     [Fact]

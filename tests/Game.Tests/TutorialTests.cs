@@ -82,7 +82,7 @@ public class TutorialTests : TutorialWorld
         Wait(() => State == TutorialLevelSequence.TutorialStates.Graduation, 30f);
         Assert.False(login.hacked.gameObject.activeSelf);
         Assert.NotNull(GameObject.Find("LazerAshPile"));
-        Assert.Empty(demoScenes.Where(EagerScenes.SceneIsLoaded));
+        Assert.DoesNotContain(demoScenes, EagerScenes.SceneIsLoaded);
         Assert.Equal(TutorialLevelSequence.TutorialStates.Graduation, Saved);
 
         Wait(() => Presented(login.kitchenHeadset), 30f);
