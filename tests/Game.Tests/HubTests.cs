@@ -336,6 +336,33 @@ public class HubScene
 
 public class HubTests : JobWorld
 {
+    // The caged HR headset can't be led out on the leash: once it leaves the cage it is back in its middle.
+    [Fact]
+    public void CagedHeadsetStaysInItsCage()
+    {
+        GameObject headset = null;
+        BoxCollider cage = null;
+        Level(EagerScenes.hubLevel, scene =>
+        {
+            cage = Make("Cage", scene.transform, new Vector3(0, 0, 2f)).AddComponent<BoxCollider>();
+            cage.isTrigger = true;
+            headset = Make("CagedHRHeadset", scene.transform, new Vector3(0, 0, 2f));
+            headset.AddComponent<BoxCollider>().size = Vector3.one * 0.2f;
+            headset.AddComponent<Rigidbody>().useGravity = false;
+            Add<ObjectBase>(headset);
+            Add<CageEnforcer>(Make("CageEnforcer", scene.transform), "headsetTransform", headset.transform, "cageCollider", cage);
+        });
+        StartIn(EagerScenes.hubLevel);
+        Grab(headset);
+        for (int i = 0; i < 60; i++)
+        {
+            PointAt(EagerMaster.instance.mainCamera.transform.position + new Vector3(3f, 0, 2f));
+            EngineHost.Frame();
+            Assert.True(cage.bounds.Contains(headset.transform.position));
+        }
+        Assert.True(Manipulator.instance.isGrabbing());
+    }
+
     // Each job state leads to its own job's scene: the hub's list of job scenes is indexed by the state's number,
     // which the save stores.
     [Fact]
