@@ -51,8 +51,8 @@ public class NestingDollFast : MonoBehaviour {
             currentLerp = consumableDoll.currentVacuumValueCapped / consumableDoll.totalVacuumValue;
         }
 
-        // Next doll grows with progress, full size while progress is under a third, and shrinks to
-        // nothing at 1.
+        // Next doll's scale is (1 - progress) * 3, clamped: full size until progress reaches two
+        // thirds, then shrinking to nothing at 1.
         appearScalar = Mathf.Clamp01((1.0f - currentLerp) * 3.0f);
         if (currentLerp < 0.99 && dollList.Count > 1) {
             dollList[1].transform.localScale = startScale * appearScalar;

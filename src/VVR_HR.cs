@@ -2142,7 +2142,7 @@ public class VVR_HR : SceneBehaviorManager
 
     /// <summary>
     /// Called once for each core that breaks off. During the battle, each break lowers Chaz's pitch
-    /// by 0.75, and every 1 to 3 breaks it plays a random announcer line. Each line is removed
+    /// by 0.75, and every 2 to 4 breaks it plays a random announcer line. Each line is removed
     /// after it plays, so none repeats, and once the list is empty there are no more lines.
     /// </summary>
     public void AICoreBreak()
@@ -2162,8 +2162,8 @@ public class VVR_HR : SceneBehaviorManager
                 humanUnionAnnouncer.clip = humanUnionOfflineClips[randomLineNum];
                 humanUnionOfflineClips.RemoveAt(randomLineNum);
                 humanUnionAnnouncer.Play();
-                // Random.Range with ints excludes the maximum, so this gives 1, 2 or 3 more breaks
-                // before the next line.
+                // Random.Range with ints excludes the maximum, so this gives 1, 2 or 3; the count
+                // must go below zero, so 2, 3 or 4 more breaks come before the next line.
                 nextLineCount = Random.Range(minNextLine, maxNextLine);
             }
         }
