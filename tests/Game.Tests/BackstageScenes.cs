@@ -95,6 +95,17 @@ public abstract class BackstageWorld : World
     }
 
     // The job's headset as the hub hands it over (its scene queued, the headset held up ahead); the player grabs it,
+    // A job level with its lights, and the backstage it goes to: the job's own objects are built by the test.
+    protected void JobLevel(string sceneName, System.Action<EagerScene> build)
+    {
+        Level("VVR_LVL__BACKSTAGE", scene => BuildBackstage(scene));
+        Level(sceneName, scene =>
+        {
+            Lights(scene);
+            build(scene);
+        });
+    }
+
     // it goes on, and the lens effect settles (unless the scene is left first, as a short scolding can be).
     protected static void PutOn(string sceneName)
     {

@@ -17,10 +17,8 @@ public class EndlessDesireTests : BackstageWorld
     // The loop kitchen: the butter, a toast and a carrot by it (hidden), two other lightings (off), props to scatter.
     void BuildKitchen()
     {
-        Level("VVR_LVL__BACKSTAGE", scene => BuildBackstage(scene));
-        Level("VVR_LVL_JOBENDLESSDESIRE", scene =>
+        JobLevel("VVR_LVL_JOBENDLESSDESIRE", scene =>
         {
-            Lights(scene);
             Transform root = scene.transform;
             kitchenLights = scene.mEnvironmentProperties.gameObject;
             butter = Butter(root, out eatTrigger);

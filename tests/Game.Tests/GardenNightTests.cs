@@ -16,10 +16,8 @@ public class GardenNightTests : BackstageWorld
     // three more down the path, all the same size; the player arrives inside the greenhouse's trigger.
     void BuildGarden()
     {
-        Level("VVR_LVL__BACKSTAGE", scene => BuildBackstage(scene));
-        Level("VVR_LVL_JOBGARDEN_NIGHT", scene =>
+        JobLevel("VVR_LVL_JOBGARDEN_NIGHT", scene =>
         {
-            Lights(scene);
             scene.backstageSpawnPos = 2;
             Transform root = scene.transform;
             sprinkles = Prop("Sprinkles", root, new Vector3(-0.3f, 0f, 0.35f), 0.1f, true);

@@ -12,13 +12,11 @@ public class RemainingSceneTests : BackstageWorld
     public void PsychJobBreaksOutToTheBackstageAfterFiveSeconds()
     {
         EagerScene psych = null;
-        Level("VVR_LVL_PSYCH", scene =>
+        JobLevel("VVR_LVL_PSYCH", scene =>
         {
             psych = scene;
-            Lights(scene);
             Add<JobPsych>(scene.gameObject);
         });
-        Level("VVR_LVL__BACKSTAGE", scene => BuildBackstage(scene));
         StartJob("VVR_LVL_PSYCH", VVR_HUB.JobStates.Garden);
         float start = Time.time;
         Assert.True(EngineHost.Until(() => ActiveScene == "VVR_LVL__BACKSTAGE", 10f));
@@ -36,12 +34,7 @@ public class RemainingSceneTests : BackstageWorld
     [Fact]
     public void PsychTimerIsHeldWhileThePlayerIsAwayAndGoesOnAfter()
     {
-        Level("VVR_LVL_PSYCH", scene =>
-        {
-            Lights(scene);
-            Add<JobPsych>(scene.gameObject);
-        });
-        Level("VVR_LVL__BACKSTAGE", scene => BuildBackstage(scene));
+        JobLevel("VVR_LVL_PSYCH", scene => Add<JobPsych>(scene.gameObject));
         StartJob("VVR_LVL_PSYCH", VVR_HUB.JobStates.Garden);
         EngineHost.Seconds(2f);
         EagerScenes.instance.LoadQueue("VVR_LVL_FAUST");

@@ -18,10 +18,8 @@ public class SnackTests : BackstageWorld
     // the butter's lines (one long critique).
     void BuildSnack(float critique = 10f)
     {
-        Level("VVR_LVL__BACKSTAGE", scene => BuildBackstage(scene));
-        Level("VVR_LVL_JOBSNACK", scene =>
+        JobLevel("VVR_LVL_JOBSNACK", scene =>
         {
-            Lights(scene);
             scene.backstageSpawnPos = 1;
             Transform root = scene.transform;
             Add<KitchenToastManager>(Make("ToastManager", root));

@@ -36,10 +36,8 @@ public class TumbleweedTwoTests : BackstageWorld
     // blower, boards, moon, the derailer (off) and a rail piece at the far end; the player starts in the trigger.
     void BuildDesert()
     {
-        Level("VVR_LVL__BACKSTAGE", scene => BuildBackstage(scene));
-        Level("VVR_LVL_JOBTUMBLEWEED_TWO", scene =>
+        JobLevel("VVR_LVL_JOBTUMBLEWEED_TWO", scene =>
         {
-            Lights(scene);
             scene.backstageSpawnPos = 3;
             Transform root = scene.transform;
             GameObject belt = Make("Conveyor", root, new Vector3(0f, 0.5f, 0f));
