@@ -269,7 +269,7 @@ public class ChazController : MonoBehaviour {
 		//save chaz's rigidbodies
 		chazRBs = GetComponentsInChildren<Rigidbody>();
 		// The standing height is used by WalkTo to keep the walk target at body height.
-		initialHeight = headTransform.position.y - groundLevel;
+		initialHeight = headTransform.position.y;
 		//remember the spring and drag values
 		initialDrag = headRB.drag;
 		initialAngularDrag = headRB.angularDrag;
