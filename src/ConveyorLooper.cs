@@ -127,7 +127,11 @@ public class ConveyorLooper : SceneBehaviorManager {
             {
                 GetComponent<AudioLoop>().Play();
             }
-            // The previous ramp is not stopped here, so a stop can run alongside it.
+            // The previous ramp is stopped here, so only one ramp writes speed at a time.
+            if (speedChangeThread != null && speedChangeThread.IsRunning)
+            {
+                speedChangeThread.Stop();
+            }
             speedChangeThread = GlobalCoroutineContainer.AddThread(changeSpeedCoroutine(newSpeed, duration), this);
         }
     }

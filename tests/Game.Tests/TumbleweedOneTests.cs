@@ -128,4 +128,21 @@ public class TumbleweedOneTests : JobWorld
         Assert.True(job.falls > 6);
         Assert.Equal(1, SavedReview(VVR_HUB.JobStates.Tumbleweed1));
     }
+
+    // A fall while the belt is still speeding up to its first tier: the belt comes to a halt, then runs up again to
+    // the tier with its sound.
+    [Fact]
+    public void AFallWhileTheBeltSpeedsUpHaltsItAndItRunsAgainWithItsSound()
+    {
+        Build(true, 20f);
+        TakeTheBlower();
+        Assert.True(EngineHost.Until(() => job.conveyor.changingSpeed, 30f));
+        EngineHost.Seconds(1f);
+        tumbleweed.transform.position = new Vector3(5f, 0.5f, 2f);
+        Assert.True(EngineHost.Until(() => job.falls == 1, 1f));
+        Assert.True(EngineHost.Until(() => job.conveyor.speed == 0f, 3f));
+        EngineHost.Seconds(5f);
+        Assert.Equal(job.easySpeed, job.conveyor.speed);
+        Assert.True(job.conveyor.GetComponent<GvrAudioSource>().isPlaying);
+    }
 }
