@@ -363,6 +363,14 @@ public class EagerScenes : MonoBehaviour
 
 	}
 
+	IEnumerator FallbackLoad(string sceneName)
+	{
+		LoadQueue(sceneName);
+		while (loadQueueRef != null)
+			yield return null;
+		loadCoroutine = null;
+	}
+
 	IEnumerator MoveLoadedObjectsToActiveScene(Scene sceneIn){
 
 
@@ -497,8 +505,7 @@ public class EagerScenes : MonoBehaviour
 		//The Scene Was Not Loaded
 		if(loadCoroutine == null){
 			Debug.LogError("Scene not loaded before headset used!");
-			nextScene = sceneName;
-			loadCoroutine = StartCoroutine( AsyncLoadAdditive(sceneName) );
+			loadCoroutine = StartCoroutine( FallbackLoad(sceneName) );
 		}
 			
 	}
@@ -532,8 +539,7 @@ public class EagerScenes : MonoBehaviour
 		//The Scene Was Not Loaded
 		if(loadCoroutine == null){
 			Debug.LogError("Scene not loaded before headset used!");
-			nextScene = sceneName;
-			loadCoroutine = StartCoroutine( AsyncLoadAdditive(sceneName) );
+			loadCoroutine = StartCoroutine( FallbackLoad(sceneName) );
 		}
 	}
 

@@ -211,4 +211,21 @@ public class HeadsetTests : World
         Assert.Equal(globe.transform.position, garden.transform.position);
         AssertStacksInStep();
     }
+
+    // A headset used for a level not loaded yet loads that level and leaves the player where they are, also while
+    // the queue is loading another level, and again for the next level not loaded.
+    [Fact]
+    public void AHeadsetForALevelNotLoadedLoadsItEachTime()
+    {
+        StartIn(Basic);
+        EagerScenes.instance.LoadQueue(Login);
+        EagerScenes.instance.GoToScene(Psych, true);
+        Assert.True(EngineHost.Until(() => EagerScenes.SceneIsLoaded(Login) && EagerScenes.SceneIsLoaded(Psych), 5f));
+        Assert.Equal(Basic, ActiveScene);
+        EngineHost.Seconds(0.5f);
+
+        EagerScenes.instance.GoToScene("VVR_LVL_FAUST", true);
+        Assert.True(EngineHost.Until(() => EagerScenes.SceneIsLoaded("VVR_LVL_FAUST"), 5f));
+        Assert.Equal(new[] { Basic }, EagerScenes.instance.sceneSequence);
+    }
 }
