@@ -77,6 +77,7 @@ public class EagerTouch : MonoBehaviour
         if (GvrController.TouchDown)
         {
             delta = Vector2.zero;
+            velocity = Vector2.zero;
             // A new touch restarts the sample history so velocity is not computed across two
             // separate touches.
             startPosition = new Vector2(Mathf.Clamp01(GvrController.TouchPos.x), Mathf.Clamp01(GvrController.TouchPos.y));
