@@ -65,7 +65,7 @@ public class ElevatorButton : ObjectButton
                 transform.position = startPosition + Vector3.forward*retractDistance;
             }
         }
-        else if (!tempDisabled)
+        else if (!permDisabled && !tempDisabled)
         {
             isButton   = true;
             ungrabbable = false;
