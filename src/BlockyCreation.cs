@@ -76,14 +76,12 @@ public class BlockyCreation : MonoBehaviour {
 				oRenderer.sharedMaterial = normalMat;
 				block.Clear();
 				oRenderer.SetPropertyBlock(block);
-				// Destroy takes effect at the end of the frame, so the update below can still run
-				// once this frame.
 				Destroy(this);
 			}
 
 			// The property block is refreshed at most about every 0.05 s; the timer starts at 999
 			// so the first frame updates at once.
-			if(updateTimer > updateThreshold)
+			if(animating && updateTimer > updateThreshold)
 			{
 				animationProgressLerp = animationProgress / animationSeconds;
 				// The jitter widens with elapsed time; at 0.5 s it is within ±0.15 of the eased

@@ -209,7 +209,7 @@ public class ElizaBlockyCreation : MonoBehaviour {
                 
 			}
 
-		    if (updateTimer > updateThreshold)
+		    if (animating && updateTimer > updateThreshold)
 		    {
                 animationProgressLerp = animationProgress / animationSeconds;
                 // The jitter grows with elapsed seconds, e.g. at 1 s progress the square of the
@@ -241,7 +241,7 @@ public class ElizaBlockyCreation : MonoBehaviour {
 				}
                 
 			}
-            if (updateTimer > updateThreshold)
+            if (animatingOut && updateTimer > updateThreshold)
             {
                 animationProgressLerp = animationProgress / animationSeconds;
                 randomBlock = Random.Range(-0.3f * animationProgress, 0.3f * animationProgress);
@@ -293,7 +293,7 @@ public class ElizaBlockyCreation : MonoBehaviour {
                 }
 
             }
-            if (updateTimer > updateThreshold)
+            if (animatingComplete && updateTimer > updateThreshold)
             {
                 animationProgressLerp = animationProgress / animationSeconds;
                 randomBlock = Random.Range(-0.3f * animationProgress, 0.3f * animationProgress);

@@ -265,6 +265,25 @@ public class ElizaTests : StoryWorld
         Assert.Equal(VVR_Eliza.ElizaStates.ElizaBootingUp, room.level.currentElizaState);
     }
 
+    // Eliza's shape is blocky while she teleports in and out, and once each teleport is over it shows its own
+    // material with no block scale left.
+    [Fact]
+    public void ElizaKeepsNoBlockScaleOnceATeleportIsOver()
+    {
+        Enter();
+        Renderer shape = room.level.eliza.GetComponent<ElizaTeleportEffect>().elizaBlocks[0].GetComponent<Renderer>();
+        MaterialPropertyBlock block = new MaterialPropertyBlock();
+        Blow(room.items["Sunset"], 1f);
+        Assert.True(EngineHost.Until(() => room.level.elizaIsOn, 15f));
+        EngineHost.Seconds(1.5f);
+        shape.GetPropertyBlock(block);
+        Assert.Equal(0f, block.GetFloat("_BlockScale"));
+        Assert.True(EngineHost.Until(() => !room.level.elizaIsOn, 15f));
+        EngineHost.Seconds(1f);
+        shape.GetPropertyBlock(block);
+        Assert.Equal(0f, block.GetFloat("_BlockScale"));
+    }
+
     // The fourth story area still greets, with the last beat: with the sunset last it is the sunset; with the sunset
     // first and the other three filled while she talks there, it is the space, the last of the three.
     [Theory]
