@@ -250,6 +250,7 @@ public class ElizaEnvironments : MonoBehaviour {
 
 			if (currentPosition == 0) {
 				if (VVR_Eliza.instance.allowEnvironmentChange) {
+					sunObject.ungrabbable = false;
 					sunReference.GetComponent<Collider>().enabled = true;
 				} else {
 					sunObject.ungrabbable = true;
