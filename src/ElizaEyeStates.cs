@@ -132,6 +132,7 @@ public class ElizaEyeStates : MonoBehaviour
 
 				if(changeErrorCount <= 0.0f)
 				{
+					changeErrorCount = changeErrorTime;
 					// Stepping past the last glyph reshuffles the list and starts again from index
 					// 0.
 					currentErrorToUse += 1;

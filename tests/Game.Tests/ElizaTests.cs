@@ -325,4 +325,25 @@ public class ElizaTests : StoryWorld
         Click();
         Assert.True(EngineHost.Until(() => room.ear.heard.Contains("ShellSectionB0"), 5f));
     }
+
+    // Filling the cave brings Eliza on and down again; powering down, her eyes show error glyphs that change every
+    // tenth of a second, not every frame.
+    [Fact]
+    public void PoweringDownEyesChangeTheirErrorGlyphEveryTenthOfASecond()
+    {
+        Enter();
+        ElizaEyeStates eyes = Get<ElizaEyeStates>(room.level, "elizaEyes");
+        Blow(room.items["Cave"], 1f);
+        Assert.True(EngineHost.Until(() => eyes.currentState == ElizaEyeStates.ElizaEyeState.EyesTurningOff, 15f));
+        int held = 0, longest = 0;
+        string shown = eyes.rendererLeft.text;
+        for (int i = 0; i < 15; i++)
+        {
+            EngineHost.Frame();
+            held = eyes.rendererLeft.text == shown ? held + 1 : 0;
+            shown = eyes.rendererLeft.text;
+            longest = Mathf.Max(longest, held);
+        }
+        Assert.True(longest >= 3, "longest hold " + longest + " frames");
+    }
 }
