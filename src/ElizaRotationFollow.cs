@@ -282,7 +282,7 @@ public class ElizaRotationFollow : MonoBehaviour
 
 			// Below sideEyeAngleMax only the eyes move and the head yaw holds. This choice stays
 			// fixed until the next reevaluation.
-			if(Mathf.Abs (lookRotation.y - lookStartY) < sideEyeAngleMax)
+			if(Mathf.Abs (Mathf.DeltaAngle (lookStartY, lookRotation.y)) < sideEyeAngleMax)
 			{
 				doEyeLookOnly = true;
 			}

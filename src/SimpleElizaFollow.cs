@@ -144,7 +144,7 @@ public class SimpleElizaFollow : MonoBehaviour
         transform.Rotate(extraTurn);
         lookRotation = transform.rotation.eulerAngles;
 
-        if (Mathf.Abs(lookRotation.y - lookStartY) < sideEyeAngleMax)
+        if (Mathf.Abs(Mathf.DeltaAngle(lookStartY, lookRotation.y)) < sideEyeAngleMax)
             doEyeLookOnly = true;
         else
         {

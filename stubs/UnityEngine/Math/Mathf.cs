@@ -45,12 +45,13 @@ namespace UnityEngine
 
         public static float Repeat(float t, float length) { return Clamp(t - Floor(t / length) * length, 0f, length); }
 
-        public static float LerpAngle(float a, float b, float t)
+        public static float DeltaAngle(float current, float target)
         {
-            float delta = Repeat(b - a, 360f);
-            if (delta > 180f) delta -= 360f;
-            return a + delta * Clamp01(t);
+            float delta = Repeat(target - current, 360f);
+            return delta > 180f ? delta - 360f : delta;
         }
+
+        public static float LerpAngle(float a, float b, float t) { return a + DeltaAngle(a, b) * Clamp01(t); }
 
         public static float MoveTowards(float current, float target, float maxDelta)
         {
