@@ -36,14 +36,20 @@ public class FakeNestingDoll : MonoBehaviour
     {
         if (HRMurder.instance != null)
         {
-            // murderScene stays null without an instance, and updateTimeText would then throw a
-            // null reference on every frame.
+            // murderScene stays null without an instance, and Update then looks for one each frame
+            // before reading the time string.
             murderScene = HRMurder.instance;
         }   
     }
 
     void Update()
     {
+        if (murderScene == null)
+        {
+            murderScene = HRMurder.instance;
+            if (murderScene == null) { return; }
+        }
+
         updateTimeText();
         processVacuum();
 
