@@ -61,6 +61,7 @@ public class FreedrawSfx : MonoBehaviour
     {
         // Resets per-stroke motion state so turning before the stroke does not carry into it.
         rawControllerAngVel = 0;
+        loopingSource.pitch = 1f;
 
         lastControllerDir = GvrController.Orientation * Vector3.forward;
         smoothedControllerDir = lastControllerDir;
