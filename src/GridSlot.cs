@@ -50,7 +50,7 @@ public class GridSlot : MonoBehaviour
         {
             yield return null;
         }
-        mRenderer.sharedMaterial = inactiveMat;
+        if (mState == GridSlotState.inactive) mRenderer.sharedMaterial = inactiveMat;
     }
 
 }
