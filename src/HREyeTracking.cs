@@ -70,20 +70,19 @@ public class HREyeTracking : MonoBehaviour
 
     public void StartLookingAtButtFlap()
     {
-        lookV3 = new Vector3(Camera.main.transform.position.x, transform.position.y, Camera.main.transform.position.z);
+        lookV3 = new Vector3(Camera.main.transform.position.x, transform.position.y, Camera.main.transform.position.z) - transform.position;
         randomLook = 0f;
         customLook = true;
         isPanicLooking = false;
         fastTurning = false;
-        // LookRotation takes the camera's flattened world position as a direction, not an offset
-        // from this object.
+        // LookRotation takes the flattened offset from this object to the camera as a direction.
         originalRot = Quaternion.LookRotation(lookV3);
         originalRot = Quaternion.Euler(0f, originalRot.eulerAngles.y, 0f);
     }
 
     void LookAtBee()
     {
-        lookV3 = new Vector3(Camera.main.transform.position.x, transform.position.y, Camera.main.transform.position.z);
+        lookV3 = new Vector3(Camera.main.transform.position.x, transform.position.y, Camera.main.transform.position.z) - transform.position;
         lookRotation = Quaternion.LookRotation(lookV3);
         // The extra 180 degrees flips the yaw, so the facing here is opposite to the plain
         // LookRotation result.
@@ -127,7 +126,7 @@ public class HREyeTracking : MonoBehaviour
 
     public void StartPanicLooking()
     {
-        lookV3 = new Vector3(Camera.main.transform.position.x, transform.position.y, Camera.main.transform.position.z);
+        lookV3 = new Vector3(Camera.main.transform.position.x, transform.position.y, Camera.main.transform.position.z) - transform.position;
         randomLook = 0f;
         isPanicLooking = true;
         customLook = false;
