@@ -83,12 +83,12 @@ public class HernandezLeafController : MonoBehaviour
 
         for (int i = 0; i < allBodyLeaves.Count; i++)
         {
-            setCollideWithBodyLeaves(allBodyLeaves[i].mCollider, false);
+            StartCoroutine(setCollideWithBodyLeaves(allBodyLeaves[i].mCollider, false));
         }
 
         for(int i = 0; i < innerHeadsetObj.colliders.Length; i++)
         {
-            setCollideWithBodyLeaves(innerHeadsetObj.colliders[i], false);
+            StartCoroutine(setCollideWithBodyLeaves(innerHeadsetObj.colliders[i], false));
         }
     }
 
@@ -134,7 +134,7 @@ public class HernandezLeafController : MonoBehaviour
         float closestDistance = 999f;
         for(int i = 0; i < outerLeaves.Count; i++)
         {
-            if (outerLeaves[i] == mouthLeaf)
+            if (outerLeaves[i] == mouthLeaf || !allBodyLeaves.Contains(outerLeaves[i]))
             {
                 continue;
             }
@@ -146,7 +146,7 @@ public class HernandezLeafController : MonoBehaviour
             }
         }
 
-        if(closestIndex < outerLeaves.Count)
+        if(closestIndex < outerLeaves.Count && allBodyLeaves.Contains(outerLeaves[closestIndex]))
         {
             HernandezLeaf chosenLeaf = outerLeaves[closestIndex];
             chosenLeaf.DropFromBody();
@@ -203,13 +203,15 @@ public class HernandezLeafController : MonoBehaviour
         if(delay > 0f)
         {
             yield return new WaitForSeconds(delay);
+            // A leaf put back on the body during the delay keeps ignoring the body leaves.
+            if (collideWithBody && !freeLeaves.Exists(l => l.mCollider == colliderIn)) { yield break; }
         }
 
         for (int i=0; i<allBodyLeaves.Count; i++)
         {
             if(allBodyLeaves[i] != null && allBodyLeaves[i].mCollider != null)
             {
-                allBodyLeaves[i].mCollisionIgnorer.SetIgnoreCollision(new Collider[] { colliderIn }, true);
+                allBodyLeaves[i].mCollisionIgnorer.SetIgnoreCollision(new Collider[] { colliderIn }, !collideWithBody);
             }
         }
 
