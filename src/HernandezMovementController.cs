@@ -49,7 +49,7 @@ public class HernandezMovementController : MonoBehaviour
     AnimationCurve walkingBounce;
     public delegate void HernandezMovementCallback();
     /// <summary>
-    /// One-shot: cleared after it fires on arrival, so each WalkToGym call triggers it at most
+    /// One-shot: cleared as it fires on arrival, so each WalkToGym call triggers it at most
     /// once.
     /// </summary>
     HernandezMovementCallback arrivedAtTargetCallback = null;
@@ -173,16 +173,17 @@ public class HernandezMovementController : MonoBehaviour
         //if we should be arriving at a position, but we are close enough...
         if (mWalkMode == WalkMode.stopOnArrive && Vector3.Distance(transform.position.Flatten(), destination.Flatten()) <= 0.1f)
         {
-            //if we should do something about arriving, do that thing
-            if (arrivedAtTargetCallback != null)
-            {
-                // Invoked before the mode is set to stopped, so a callback that starts a new walk
-                // is then overwritten by stopped below.
-                arrivedAtTargetCallback();
-                arrivedAtTargetCallback = null;
-            }
+            HernandezMovementCallback callback = arrivedAtTargetCallback;
+            arrivedAtTargetCallback = null;
             //stop moving
             mWalkMode = WalkMode.stopped;
+            //if we should do something about arriving, do that thing
+            if (callback != null)
+            {
+                // Invoked after the mode is set to stopped, so a callback can start a new walk
+                // or set a new arrival callback.
+                callback();
+            }
         }
         //if we should be pacing and we are within some distance threshold of the target, head to the next point
         if (mWalkMode == WalkMode.pace && Vector3.Distance(ExtensionFunctions.Flatten(transform.position), ExtensionFunctions.Flatten(pacingPoints[paceTargetIndex])) <= .1f)
