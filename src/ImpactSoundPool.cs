@@ -205,9 +205,9 @@ public class ImpactSoundPool : MonoBehaviour
 			newEmitter.owner = this;
 			pool.Add(newEmitter);
 		}
-		// Only when the field is null, so audioEvents is then filled from child components in
+		// Only when the field is null or empty, so audioEvents is then filled from child components in
 		// hierarchy order.
-		if(audioEvents == null)
+		if(audioEvents == null || audioEvents.Length == 0)
 		{
 			//dont want to assign from the editor, just for the sake of time :)
 			audioEvents = GetComponentsInChildren<AudioEvent>();
