@@ -14,9 +14,8 @@ public class JobTumbleweedOne : JobTumbleweed
     {
         if (JobTumbleweed.instance != null)
         {
-            // Destroy takes effect at end of frame, so the lines below still run and overwrite the
-            // instance.
             Destroy(this);
+            return;
         }
         JobTumbleweed.instance = this;
 

@@ -39,13 +39,14 @@ public class JobTumbleweedTwo : JobTumbleweed
 
 	/// <summary>
 	/// Keeps a single active instance in the static slot; a second copy removes only this
-	/// component, then still takes the slot and runs setup.
+	/// component and returns without taking the slot or running setup.
 	/// </summary>
 	protected override void OnFirstTimeSceneActivated()
     {
 		if (instance != null)
 		{
 			Destroy(this);
+			return;
 		}
 		instance = this;
 		//Handle the JobTumbleWeed stuff here
