@@ -50,7 +50,7 @@ public class NestingDoll : MonoBehaviour {
 	}
 
 	void checkTransfer() {
-		if( dollList[0] != null ) {
+		if( dollList.Count > 0 && dollList[0] != null ) {
 			consumableDoll = dollList[0].GetComponent<VVRConsumable>();
 		}
 		if( consumableDoll != null ) {
@@ -67,7 +67,7 @@ public class NestingDoll : MonoBehaviour {
 	}
 
 	void checkNull() {
-		if( dollList[0] == null ) {
+		if( dollList.Count > 0 && dollList[0] == null ) {
 			if( !hasPlayedEatChime ) {
 				// Pitch climbs 10% per doll, then the second to last doll resets it to 0.6.
 				eatChime.pitch *= 1.1f;
@@ -79,12 +79,14 @@ public class NestingDoll : MonoBehaviour {
 			}
 			// Advance waits until the click is released, so one press cannot vacuum several dolls.
 			if( !GvrController.ClickButton ) {
-				consumableDoll = dollList[1].GetComponent<VVRConsumable>();
-				if( consumableDoll != null ) {
-					consumableDoll.unconsumable = false;
-				}
+				if( dollList.Count > 1 ) {
+					consumableDoll = dollList[1].GetComponent<VVRConsumable>();
+					if( consumableDoll != null ) {
+						consumableDoll.unconsumable = false;
+					}
 
-				dollList[1].transform.localScale = startScale;
+					dollList[1].transform.localScale = startScale;
+				}
 				dollList.RemoveAt( 0 );
 				if( dollList.Count > 1 ) {
 					startScale = dollList[1].transform.localScale;

@@ -257,4 +257,39 @@ public class MurderEndingTests : BackstageWorld
         Assert.False(next.unconsumable);
         Assert.Equal(0.75f, dolls[1].transform.localScale.x, 3);
     }
+
+    // Vacuuming the dolls one after another down to the last one and that one too: the set ends empty and the chime,
+    // heard for each doll, does not go on sounding higher and higher afterwards.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void LastNestingDollCanBeVacuumedToo(bool fast)
+    {
+        GameObject[] dolls = new GameObject[2];
+        GvrAudioSource chime = null;
+        Level(Props.Basic, scene =>
+        {
+            GameObject set = Make("Dolls", scene.transform, new Vector3(0, 0, 0.4f));
+            for (int i = 0; i < 2; i++)
+            {
+                dolls[i] = Prop("Doll" + i, set.transform, Vector3.zero, 0.2f - 0.05f * i);
+                Add<VVRConsumable>(dolls[i], "totalVacuumValue", 10f);
+            }
+            chime = RootScene.Speaker(Make("Chime", set.transform), "Chime", 0.5f);
+            if (fast) Add<NestingDollFast>(set, "dollList", new System.Collections.Generic.List<GameObject>(dolls), "eatChime", chime);
+            else Add<NestingDoll>(set, "dollList", new System.Collections.Generic.List<GameObject>(dolls), "eatChime", chime);
+        });
+        StartIn(Props.Basic);
+        SwitchToVacuum();
+        foreach (GameObject doll in dolls)
+        {
+            GameObject d = doll;
+            Assert.True(SuckAt(d.transform.position, () => d == null));
+        }
+        EngineHost.Frames(2);
+        float pitch = chime.pitch;
+        EngineHost.Seconds(1f);
+        Assert.Equal(pitch, chime.pitch);
+        Assert.Empty(fast ? GameObject.Find("Dolls").GetComponent<NestingDollFast>().dollList : GameObject.Find("Dolls").GetComponent<NestingDoll>().dollList);
+    }
 }
