@@ -43,7 +43,7 @@ public class NestingDollFast : MonoBehaviour {
     }
 
     void checkTransfer() {
-        if (dollList[0] != null) {
+        if (dollList.Count > 0 && dollList[0] != null) {
             consumableDoll = dollList[0].GetComponent<VVRConsumable>();
         }
         if (consumableDoll != null) {
@@ -61,7 +61,7 @@ public class NestingDollFast : MonoBehaviour {
     }
 
     void checkNull() {
-        if (dollList[0] == null) {//the 'nest' is consumed
+        if (dollList.Count > 0 && dollList[0] == null) {//the 'nest' is consumed
             //change chime pitch
             eatChime.pitch *= 1.05f;
             if (dollList.Count == 2) {
@@ -70,17 +70,19 @@ public class NestingDollFast : MonoBehaviour {
             eatChime.PlayOneShot(eatChime.clip);//play chime
             checkDone();
 
-            // Assumes a second doll remains; consuming the last doll would read past the list end.
-            consumableDoll = dollList[1].GetComponent<VVRConsumable>();
-            if (consumableDoll != null) {
-                consumableDoll.unconsumable = false;
-            }
+            // Only prepares the next doll when a second doll remains.
+            if (dollList.Count > 1) {
+                consumableDoll = dollList[1].GetComponent<VVRConsumable>();
+                if (consumableDoll != null) {
+                    consumableDoll.unconsumable = false;
+                }
 
-            dollList[1].transform.localScale = startScale;
+                dollList[1].transform.localScale = startScale;
+            }
             dollList.RemoveAt(0);
             if (dollList.Count>1) {//setting starting scale based on next doll's scale.
                 startScale = dollList[1].transform.localScale;
-            }else if(successChime!=null){//play completion chime!
+            }else if(dollList.Count == 1 && successChime!=null){//play completion chime!
                 // Plays once the final doll is all that is left.
                 successChime.Play();
             }
