@@ -129,11 +129,12 @@ public class ObjectBase : MonoBehaviour {
 	Collider[] overlapTeleport = new Collider[10];
 
 	public virtual void onTeleport () {
-		// Teleport and Grabbable layers are excluded so only other geometry within 0.2 m counts as
+		// Teleport, Grabbable and Held layers are excluded so only other geometry within 0.2 m counts as
 		// an obstruction.
 		int teleportMask = 1 << LayerMask.NameToLayer ("Teleport");
 		int grabMask = 1 << LayerMask.NameToLayer ("Grabbable");
-		if (Physics.OverlapSphereNonAlloc (transform.position, 0.2f, overlapTeleport, ~(teleportMask | grabMask), QueryTriggerInteraction.Ignore) > 0){
+		int heldMask = 1 << LayerMask.NameToLayer ("Held");
+		if (Physics.OverlapSphereNonAlloc (transform.position, 0.2f, overlapTeleport, ~(teleportMask | grabMask | heldMask), QueryTriggerInteraction.Ignore) > 0){
 			// If the held object would end up inside geometry, the leash is pulled in to 0.2 m.
 			if (Manipulator.instance.grabTargetDistance > 0.2f) {
 				Manipulator.instance.AnimateGrabToLength (0.2f, 0.2f, false);

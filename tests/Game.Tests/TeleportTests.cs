@@ -117,4 +117,24 @@ public class TeleportTests : World
         Assert.True(Manipulator.instance.isGrabbing());
         Assert.Equal(mode == Manipulator.manipulatorMode.grab, CursorReticle.instance.gameObject.activeSelf);
     }
+
+    // Gliding with a crate on the leash and nothing around it: the crate, in no geometry but its own, stays on the
+    // 1-unit leash rather than being pulled in to 0.2 as if it were inside a wall.
+    [Fact]
+    public void GlideKeepsAHeldCrateInTheOpenOnItsLeash()
+    {
+        GameObject crate = null;
+        Level(Props.Basic, scene =>
+        {
+            Ground(scene);
+            crate = Props.Box("Crate", scene.transform, new Vector3(0, 0, 3f));
+            crate.AddComponent<ObjectBase>();
+        });
+        StartIn(Props.Basic);
+        Grab(crate);
+        PointAt(new Vector3(0, FloorY, 4f));
+        HoldAppButton(0.5f);
+        ReleaseAndGlide();
+        Assert.True(Manipulator.instance.grabTargetDistance > 0.5f);
+    }
 }
