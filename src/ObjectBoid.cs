@@ -101,6 +101,8 @@ public class ObjectBoid : ObjectBase
     protected override void Awake()
     {
         base.Awake();
+        // Found here, not in Start, so a mode set as the boid is spawned already sees its consumer.
+        consumer = gameObject.GetComponent<VVRConsumer>();
         // A boid placed unpowered starts as a dark, box-collided body. Gravity is left as set
         // unless startNoGrav is false.
         if (startPoweredOff == true)
@@ -216,7 +218,6 @@ public class ObjectBoid : ObjectBase
         // take full effect.
         rb.maxAngularVelocity = float.MaxValue; // otherwise we can't look in some directions
 
-        consumer = gameObject.GetComponent<VVRConsumer>();
         player = Camera.main.transform;
 
         manipGForce = Manipulator.instance.grabForce;
@@ -534,10 +535,9 @@ public class ObjectBoid : ObjectBase
             break;
 
         case behaviorMode.destroy:
-            // The recursive call sets currentBehavior to ambient, but the assignment at the end
-            // then sets it to destroy.
             if (consumer == null) {
                 SetBehaviorMode(behaviorMode.ambient);
+                return;
             }
             break;
 
@@ -552,6 +552,7 @@ public class ObjectBoid : ObjectBase
         case behaviorMode.searchAndDestroy:
             if (consumer == null) {
                 SetBehaviorMode(behaviorMode.search);
+                return;
             }
             break;
 
@@ -567,6 +568,7 @@ public class ObjectBoid : ObjectBase
         case behaviorMode.construct:
             if (consumer == null) {
                 SetBehaviorMode(behaviorMode.ambient);
+                return;
             }
             SetActionMode(actionMode.flying);
             break;
@@ -574,6 +576,7 @@ public class ObjectBoid : ObjectBase
         case behaviorMode.deconstruct:
             if (consumer == null) {
                 SetBehaviorMode(behaviorMode.ambient);
+                return;
             }
             SetActionMode(actionMode.flying);
             break;
@@ -1048,8 +1051,8 @@ public class ObjectBoid : ObjectBase
         }
 
         biteDelta = bitePosition - rb.position;
-        // The force uses the negated offset, directed away from the bite point.
-        rb.AddForce(-biteDelta * 5f);
+        // The force uses the offset, directed toward the bite point.
+        rb.AddForce(biteDelta * 5f);
 
         sqrDistFromBite = Vector3.SqrMagnitude(biteDelta);
         // The bite holds while the boid stays within mouth radius plus 0.25 of the contact point.

@@ -36,6 +36,38 @@ public class BoidTests : BackstageWorld
         Assert.Equal(3f, swarm.boidList.Sum(b => b.GetComponent<VVRConsumer>().fill), 2);
     }
 
+    // A boid that bites the melon holds on to its bite until the melon is drained: it stays biting, never flying off.
+    [Fact]
+    public void BitingBoidHoldsItsBiteUntilTheConsumableIsEmpty()
+    {
+        VVRConsumable melon = null;
+        Field(1, ObjectBoid.behaviorMode.destroy, root => melon = Add<VVRConsumable>(Prop("Melon", root, new Vector3(0.5f, 1f, 5.5f), 0.3f), "totalVacuumValue", 15f));
+        ObjectBoid boid = swarm.boidList[0];
+        Assert.True(EngineHost.Until(() => boid.currentAction == ObjectBoid.actionMode.transfering, 20f));
+        bool letGo = false;
+        Assert.True(EngineHost.Until(() =>
+        {
+            letGo |= boid.currentAction != ObjectBoid.actionMode.transfering && melon.currentObjectState < VVRConsumable.objectState.fullyConsumedStatic;
+            return melon.currentObjectState >= VVRConsumable.objectState.fullyConsumedStatic;
+        }, 20f));
+        Assert.False(letGo);
+    }
+
+    // A swarm spawned to build, its mouths holding paint and a letter queued for it, sets out building: no boid falls
+    // back to ambient.
+    [Fact]
+    public void SwarmSpawnedToConstructSetsOutBuilding()
+    {
+        Field(2, ObjectBoid.behaviorMode.construct, root =>
+        {
+            swarm.boidPrefab.GetComponent<VVRConsumer>().fill = 1f;
+            swarm.toConstruct.Add(Add<VVRConsumable>(Prop("Letter", root, new Vector3(0.5f, 1f, 5.5f), 0.3f), "totalVacuumValue", 1f,
+                "currentObjectState", VVRConsumable.objectState.fullyConsumedStatic));
+        });
+        EngineHost.Seconds(1f);
+        Assert.All(swarm.boidList, b => Assert.Equal(ObjectBoid.behaviorMode.construct, b.currentBehavior));
+    }
+
     // Set to roost, a boid claims one of the free perches (a Roost and an ObjectRoost register themselves), flies
     // before it, docks and sits. Leaving the level and coming back (the perches switched off and on) keeps the claim:
     // the controller's lists are not emptied on the way out, so the taken perch is not offered again.
