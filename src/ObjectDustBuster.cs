@@ -119,6 +119,8 @@ public class ObjectDustBuster : ObjectBase
         // The hold point sits at the back face of the mesh bounds along z, divided by the y scale.
         float z = -gameObject.GetComponent<MeshFilter>().mesh.bounds.extents.z;
         Manipulator.instance.heldHighVector = gameObject.GetComponent<MeshFilter>().mesh.bounds.center + new Vector3(0, 0, z) / transform.localScale.y;
+        if (vacuumSound && !vacuumSound.isPlaying)
+            vacuumSound.Play();
     }
 
     public override void GrabRelease()

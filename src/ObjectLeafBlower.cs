@@ -107,6 +107,9 @@ public class ObjectLeafBlower : ObjectBase
 
         if (safety)
             safety = false;
+        startup = 0;
+        if (vacuumSound && !vacuumSound.isPlaying)
+            vacuumSound.Play();
     }
 
     public override void GrabRelease()
@@ -226,7 +229,7 @@ public class ObjectLeafBlower : ObjectBase
                     directionFraction = Vector3.Dot(toSuctionOriginNormalized, vacConsumer.mouthTransform.forward);
                     // Unlike the vacuum, this blends smoothly from the threshold to straight
                     // ahead.
-                    closenessToRange = Mathf.SmoothStep(_suctionForceMaxFieldOfRange, 1f, directionFraction);
+                    closenessToRange = Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(_suctionForceMaxFieldOfRange, 1f, directionFraction));
                     force *= closenessToRange;
                     finalForce = force * _maxBlowForce * initialActiveFloat;
                     if (edible.rb != null)

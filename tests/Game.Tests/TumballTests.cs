@@ -192,4 +192,26 @@ public class TumballTests : World
         Assert.Equal("DRAW", game.MessageTextMesh.text);
         Assert.Equal("0 - 0", game.ScoreTextMesh.text);
     }
+
+    // Bailing a round with a swipe drops the blower; taking it up again, the grab's click does not blow (the 0.4 s
+    // safety holds again) and its hum, looping as the scene holds it, sounds again.
+    [Fact]
+    public void RegrabbedBlowerHumsAgainAndItsGrabClickDoesNotBlow()
+    {
+        StartIn(Tumball);
+        GvrAudioSource hum = game.LeafBlower.GetComponent<GvrAudioSource>();
+        hum.loop = true;
+        hum.Play();
+        Grab(game.LeafBlower.gameObject);
+        EngineHost.Seconds(1f);
+        Swipe(new Vector2(0.1f, 0.5f), new Vector2(0.9f, 0.5f));
+        Assert.True(EngineHost.Until(() => !game.gameOn, 2f));
+        Assert.False(hum.isPlaying);
+        Swipe(new Vector2(0.9f, 0.5f), new Vector2(0.1f, 0.5f));
+        Assert.True(EngineHost.Until(() => Manipulator.instance.currentManipulatorMode == Manipulator.manipulatorMode.grab, 2f));
+        EngineHost.Seconds(1f);
+        Grab(game.LeafBlower.gameObject);
+        Assert.False(game.LeafBlower.IsBlowing);
+        Assert.True(hum.isPlaying);
+    }
 }
