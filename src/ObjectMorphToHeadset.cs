@@ -106,8 +106,9 @@ public class ObjectMorphToHeadset : MonoBehaviour
 		// moved since.
 		mTransformShaker.SetInitialValues();
 
-		// morphTimer is never zeroed before this loop, so a second call without Reset skips the
-		// crossfade and runs only the settle.
+		// morphTimer is zeroed before this loop, so every call runs the full crossfade before the
+		// settle.
+		morphTimer = 0f;
 		while (morphTimer < morphCrossfadeDuration)
 		{
 			morphTimer += Time.deltaTime;
