@@ -31,8 +31,10 @@ public class ObjectShard : ObjectBase
 		shardRb = GetComponent<Rigidbody>();
 		if (shardQueue.Count == queueCapacity)
 		{
-			// Dequeue removes only the ObjectShard component, not its GameObject.
-			Destroy(shardQueue.Dequeue());
+			// Dequeue the oldest shard and remove its whole GameObject, if it is still there.
+			ObjectShard oldest = shardQueue.Dequeue();
+			if (oldest != null)
+				Destroy(oldest.gameObject);
 		}
 		shardQueue.Enqueue(this);
 	}
