@@ -61,6 +61,7 @@ public class ObjectVacuum : ObjectBase {
 			// is set, give -1, which means inhale. Everything else gives +1, which means exhale.
 			blowForce = EagerTouch.touchPos.y > 0.5f || suckOnly? -1f : 1f;
 			VacuumParticles();
+			targetVolume = 1f;
 			// Negative Touch means Inhale. Positive means Exhale.
 			if(blowForce > 0)
 				vacConsumer.StartTransfer(false, true);
@@ -73,8 +74,8 @@ public class ObjectVacuum : ObjectBase {
 			particleOut.Stop();
 			particleIn.Stop();
 		}
-		// targetVolume is only ever set to zero here, so this lerp can fade the volume out but
-		// never back up. A factor of 5 per second closes about 8% of the gap per frame at 60 fps.
+		// targetVolume is set to one when the touchpad is pressed and to zero on release, so this lerp
+		// fades the volume in and out. A factor of 5 per second closes about 8% of the gap per frame at 60 fps.
 		vacuumSound.volume = Mathf.Lerp(vacuumSound.volume, targetVolume, 5 * Time.deltaTime); // Fades sound in and out depending on volume.
 	}
 

@@ -327,4 +327,26 @@ public class DemoSceneTests : TutorialWorld
         Assert.Equal(ObjectBoid.behaviorMode.construct, baitSwarm.swarmBehavior);
         Assert.Equal(3, baitSwarm.boidList.Count(b => b.currentBehavior == ObjectBoid.behaviorMode.construct));
     }
+
+    // The bait's vacuum is heard while it sucks: its sound fades in with the click held and out once let go.
+    [Fact]
+    public void RadioBaitVacuumSoundFadesInWhileSucking()
+    {
+        BuildRadioBait();
+        IntoRadioBait();
+        AudioSource sound = baitVacuum.GetComponent<AudioSource>();
+        PointAt(chazHead.transform.position);
+        EngineHost.Seconds(1f);
+        Click();
+        GvrController.TouchPos = new Vector2(0.5f, 0.9f);
+        GvrController.IsTouching = true;
+        EngineHost.Frame();
+        GvrController.ClickButton = true;
+        EngineHost.Seconds(1f);
+        Assert.True(sound.volume > 0.9f);
+        GvrController.ClickButton = false;
+        GvrController.IsTouching = false;
+        EngineHost.Seconds(1f);
+        Assert.True(sound.volume < 0.1f);
+    }
 }
