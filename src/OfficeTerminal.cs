@@ -66,9 +66,10 @@ public class OfficeTerminal : MonoBehaviour
                 changePowerState(ObjectPowerSwitch.leverState.idle);
             }
 
-            // Reacts only when the lever changes, so sparks do not replay every frame.
-            if (mSwitch != null && mSwitch.currentLeverState != lastLeverState)
+            // Reacts only when the lever changes or the light still shows dead, so sparks do not replay every frame.
+            if (mSwitch != null && (mSwitch.currentLeverState != lastLeverState || realLight.sharedMesh == lightDead.sharedMesh))
             {
+                deadSparks.Stop();
                 changePowerState(mSwitch.currentLeverState);
             }
         }

@@ -103,6 +103,28 @@ public class OfficeTests : ArchiveWorld
         Assert.Equal("VVR_STAMPER_08_LASERS", ActiveScene);
     }
 
+    // A battery sucked out and blown back in, the lever untouched: the terminal's light leaves the dead mesh for the
+    // lever's and its dead sparks stop.
+    [Fact]
+    public void ARefilledTerminalLightsUpAgain()
+    {
+        PersistentDataManager.OverwriteHasSetupStamper(true);
+        PersistentDataManager.OverwriteHasVaccum(true);
+        StartIn(Offices);
+        VVRConsumable battery = terminals[0].GetComponentInChildren<VVRConsumable>();
+        PointAt(battery.transform.position);
+        EngineHost.Seconds(0.5f);
+        Swipe(new Vector2(0.1f, 0.5f), new Vector2(0.9f, 0.5f));
+        EngineHost.Seconds(1f);
+        HoldVacuum(true, 1.5f);
+        Assert.False(terminals[0].IsFull());
+        HoldVacuum(false, 1.5f);
+        Wait(() => terminals[0].IsFull(), 2f);
+        EngineHost.Frame();
+        Assert.Same(Get<MeshFilter>(terminals[0], "lightIdle").sharedMesh, Get<MeshFilter>(terminals[0], "realLight").sharedMesh);
+        Assert.False(Get<ParticleSystem>(terminals[0], "deadSparks").isPlaying);
+    }
+
     // Once set up, the slot is picked at once; a horizontal lever on moves it right, a vertical lever on up, off down.
     [Fact]
     public void EachLeverMovesTheSlotItsWay()
