@@ -108,7 +108,7 @@ public class Pot : ObjectBase {
                 curveEvaluated = curve1.Evaluate(time/timeLength.x);
                 // We should only ever realign the pot upward if it's not too close to ups.
                 if(Mathf.Acos( Vector3.Dot(potRot * Vector3.up, Vector3.up)) * Mathf.Rad2Deg > 45f)
-                    transform.rotation = Quaternion.Lerp(potRot, potRot * Quaternion.FromToRotation(potRot * Vector3.up, Vector3.up) , curveEvaluated);
+                    transform.rotation = Quaternion.Lerp(potRot, Quaternion.FromToRotation(potRot * Vector3.up, Vector3.up) * potRot, curveEvaluated);
                 plant.transform.rotation = Quaternion.Lerp(startRot, Quaternion.FromToRotation(startRot * Vector3.up, transform.up) * startRot, curveEvaluated);
                 plant.transform.position = Vector3.Lerp(startPos, pos1, curveEvaluated);
 
