@@ -85,7 +85,7 @@ public class PuzzleBox : MonoBehaviour {
                     activeGridSlot.SetSlotState(GridSlotState.active);
                 }
                 Vector2 gridPos = calculateGridPosition();
-                if (gridPos != lastGridPos)
+                if (gridPos != lastGridPos && printHeadsetCoroutine == null)
                 {
                     lastGridPos = gridPos;
                     updateGridPosition(gridPos);

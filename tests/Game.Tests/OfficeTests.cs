@@ -125,6 +125,24 @@ public class OfficeTests : ArchiveWorld
         Assert.False(Get<ParticleSystem>(terminals[0], "deadSparks").isPlaying);
     }
 
+    // A lever pulled while a headset prints moves the slot once the print is done, and the next print gives that
+    // slot's headset.
+    [Fact]
+    public void ALeverPulledDuringAPrintLeavesThePrintingWorking()
+    {
+        PersistentDataManager.OverwriteHasSetupStamper(true);
+        StartIn(Offices);
+        EngineHost.Frame();
+        Press(printButton);
+        Pull(levers[1], 1.5f);
+        Wait(() => Get<object>(box, "printHeadsetCoroutine") == null, 5f);
+        Wait(() => Chosen == grid[3, 2], 1f);
+        EngineHost.Seconds(1f);
+        Press(printButton);
+        Wait(() => Get<object>(box, "printHeadsetCoroutine") == null, 5f);
+        Assert.True(grid[3, 2].mHeadset.activeSelf);
+    }
+
     // Once set up, the slot is picked at once; a horizontal lever on moves it right, a vertical lever on up, off down.
     [Fact]
     public void EachLeverMovesTheSlotItsWay()
