@@ -42,6 +42,7 @@ public class Reflector : MonoBehaviour
             rb.isKinematic = false;
             // This object is simulated while its pair stays kinematic and just follows.
             reflectObject.rb.isKinematic = true;
+            reflectObject.reflector = false;
         }
     }
 }
