@@ -57,7 +57,6 @@ public class SceneLoader : MonoBehaviour {
 
         // Wait until the fade effect ends. Then quit to the loadingscene.
         yield return new WaitForSeconds(anim.runtimeAnimatorController.animationClips[1].length);
-        Application.Quit();
         SceneManager.LoadScene("Loading");
 
         // Recenter the camera, and begin asynchronous level loading.
@@ -68,7 +67,7 @@ public class SceneLoader : MonoBehaviour {
         async.allowSceneActivation = false;
 
         // Wait until the game loads, then blow the fade effect.
-        while (async.isDone) {
+        while (async.progress < 0.9f) {
             yield return new WaitForEndOfFrame();
         }
         anim.Play(introName);
