@@ -56,8 +56,8 @@ public class SerializeMeshes
 
             for (int i = 0; i < m.triangles.Length; i = i + 3)
             {
-                // Indices are written zero-based as stored in the mesh, with no "/uv" part.
-                sw.WriteLine("f " + m.triangles[i] + " " + m.triangles[i + 1] + " " + m.triangles[i + 2]);
+                // Indices are written one-based as OBJ requires, with no "/uv" part.
+                sw.WriteLine("f " + (m.triangles[i] + 1) + " " + (m.triangles[i + 1] + 1) + " " + (m.triangles[i + 2] + 1));
             }
         }
     }
