@@ -335,7 +335,7 @@ public class SunsetBehavior : MonoBehaviour {
 
 	#region Methods for outside sources
 	Vector2 findPointOnCircle(float tValue, float radius, Vector3 centerPoint) {
-		float xPos = centerPoint.x + radius * Mathf.Cos(tValue);
+		float xPos = centerPoint.z + radius * Mathf.Cos(tValue);
 		float yPos = centerPoint.y + radius * Mathf.Sin(tValue);
 		Vector2 pos = new Vector2 (xPos, yPos);
 		return pos;

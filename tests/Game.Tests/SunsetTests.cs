@@ -14,6 +14,7 @@ public class SunsetTests : JobWorld
     ObjectSun sun;
     SunsetCombustable boatFire;
     List<ObjectBase> things = new List<ObjectBase>();
+    Vector3 pathCenter;
 
     void EnterSunset(float monologueSeconds = 3f, float rantSeconds = 0.3f)
     {
@@ -42,7 +43,7 @@ public class SunsetTests : JobWorld
             bonfire.AddComponent<VVR_Point>();
             Add<SunsetBehavior>(sun.gameObject, "environment", Make("Sky", s).AddComponent<GVR.Gfx.EnvironmentProperties>(),
                 "sunPointLight", Make("SunLight", sun.transform).AddComponent<VVR_Point>(), "firePointLight", bonfire.AddComponent<FireFlicker>(),
-                "directionLight", Make("DirectionLight", s).transform, "pathCenter", s, "topOfSun", Make("Top", sun.transform, Vector3.up).transform,
+                "directionLight", Make("DirectionLight", s).transform, "pathCenter", Make("PathCenter", s, pathCenter).transform, "topOfSun", Make("Top", sun.transform, Vector3.up).transform,
                 "fireParticles", Make("SunFire", s).AddComponent<ParticleSystem>());
             for (int i = 0; i < 5; i++) things.Add(Prop<ObjectBase>("Thing" + i, s, new Vector3(-1.5f + 0.6f * i, 0, 1.5f), true));
             BoxCollider lake = Make("Water", s, new Vector3(0, -3, 10)).AddComponent<BoxCollider>();
@@ -68,6 +69,18 @@ public class SunsetTests : JobWorld
         EngineHost.Seconds(5f);
         Assert.Equal(VVR_HUB.JobStates.Tumbleweed1, PersistentDataManager.GetJobState());
         Assert.Equal(5, SavedReview(VVR_HUB.JobStates.Sunset));
+    }
+
+    // The sun's path is a circle about its path centre (here 10 m nearer than the sun, in depth): waiting at its start
+    // angle, the sun keeps that 10 m from the centre.
+    [Fact]
+    public void TheSunOrbitsItsPathCentre()
+    {
+        pathCenter = new Vector3(0, 0, 10);
+        EnterSunset(60f);
+        EngineHost.Seconds(5f);
+        Assert.Equal(10f, Vector3.Distance(sun.transform.position, pathCenter), 1);
+        Assert.True(sun.transform.position.z > pathCenter.z);
     }
 
     // Grabbing five things while the boat talks: each of the first four gets a reaction line; the fifth gets none, the
