@@ -52,21 +52,20 @@ public class TumballGate : MonoBehaviour
             return;
         }
 
-        // Both flags are overwritten on every entry, so a new entry by one ball clears the other
-        // ball's pending pass.
-        playerInBounds = other == scene.PlayerTumbleweed;
-        opponentInBounds = other == scene.OpponentTumbleweed;
+        // Only the entering ball's flag is set on entry, so the other ball's pending pass is kept.
+        playerInBounds |= other == scene.PlayerTumbleweed;
+        opponentInBounds |= other == scene.OpponentTumbleweed;
 
 
         Vector3 locPos = transform.InverseTransformPoint(other.transform.position);
         // Sign of local z records which face the ball came from; Mathf.Sign returns 1 for exactly
         // 0.
         float direction = Mathf.Sign(locPos.z);
-        if (playerInBounds)
+        if (other == scene.PlayerTumbleweed)
         {
             playerEntryDirection = direction;
         }
-        else if (opponentInBounds)
+        else
         {
             opponentEntryDirection = direction;
         }

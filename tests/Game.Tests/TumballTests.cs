@@ -138,6 +138,30 @@ public class TumballTests : World
         Assert.True(ai.DialogSource.mAudioSource.isPlaying);
     }
 
+    // Both tumbleweeds inside one gate, the player's first: the opponent's coming in does not lose the player's
+    // crossing, which still scores.
+    [Fact]
+    public void PlayerWeedCrossingAGateScoresAfterTheOpponentsWeedEntersIt()
+    {
+        StartIn(Tumball);
+        Grab(game.LeafBlower.gameObject);
+        Assert.True(EngineHost.Until(() => !Get<bool>(game, "blowingPlayerBack") && !Get<bool>(game, "blowingOpponentBack"), 3f));
+        EngineHost.Seconds(1f);
+        Transform gate = game.Gates[0].transform;
+        void Put(Collider weed, Vector3 local)
+        {
+            Rigidbody rb = weed.attachedRigidbody;
+            rb.position = rb.transform.position = gate.TransformPoint(local);
+            rb.velocity = Vector3.zero;
+            EngineHost.Frame();
+        }
+        Put(game.PlayerTumbleweed, new Vector3(-0.5f, 0f, -0.1f));
+        Put(game.OpponentTumbleweed, new Vector3(0.5f, 0f, -0.1f));
+        Put(game.PlayerTumbleweed, new Vector3(-0.5f, 0f, 0.1f));
+        Assert.Equal("1 - 0", game.ScoreTextMesh.text);
+        Assert.Same(game.Gates[0], game.lastPlayerGate);
+    }
+
     // A gate scores only if it is not the one the side last scored through; the third point wins the round: the
     // blower is dropped, the gates sink, the forest dims.
     [Fact]
