@@ -317,7 +317,7 @@ public class VVRConsumable : MonoBehaviour {
 			return;
 		}
 		highConsumer = null;
-		highConsumerScore = 0;
+		highConsumerScore = float.NegativeInfinity;
 		// Scores at most the first 12 consumers in range to bound the per-frame cost.
 		numberToCheck = Mathf.Min(consumerList.Count, 12);
 		for(int i = 0; i < numberToCheck; i++){
@@ -335,8 +335,8 @@ public class VVRConsumable : MonoBehaviour {
 			consumerScore += 1 - Mathf.Clamp01((tempConsumer.mouthTransform.position - transform.position).sqrMagnitude);
 			
 			consumerScore += tempConsumer.shaderPriority;
-			// A strict comparison starting from 0 means a total score of 0 or less never wins;
-			// with no positive score the main affector becomes null.
+			// A strict comparison starting below any score means the first consumer checked
+			// always wins unless a later one scores higher.
 			if(consumerScore > highConsumerScore ){
 				highConsumerScore = consumerScore;
 				highConsumer = tempConsumer;			
@@ -767,8 +767,12 @@ public class VVRConsumable : MonoBehaviour {
 		if(animationUpdateCoroutine != null){
 			StopCoroutine(animationUpdateCoroutine);
 			animationUpdateCoroutine = null;
-			// Only cleared when a value animation was cut off; a one-shot stopped by disabling
-			// leaves the flag set.
+			// Cleared when a value animation was cut off.
+			dontStartNewTransfer = false;
+		}
+		if(oneShotCoroutine != null){
+			StopCoroutine(oneShotCoroutine);
+			oneShotCoroutine = null;
 			dontStartNewTransfer = false;
 		}
 	}

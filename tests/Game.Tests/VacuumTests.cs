@@ -122,6 +122,32 @@ public class VacuumTests : World
         Assert.Equal(0f, EagerMaster.instance.vacuumFill);
     }
 
+    // A suck cut off by leaving the scene (the mug hidden with it) does not hold the mug: back in the scene, the
+    // vacuum eats it.
+    [Fact]
+    public void MugLeftMidSuckCanStillBeEatenOnComingBack()
+    {
+        VVRConsumable mug = null;
+        Level(Props.Basic, scene => mug = Mug(scene, 20f));
+        PersistentDataManager.OverwriteHasVaccum(true);
+        StartIn(Props.Basic);
+        EagerScenes.instance.LoadQueue(Elsewhere);
+        Assert.True(EngineHost.Until(() => EagerScenes.SceneIsLoaded(Elsewhere), 10f));
+        SwitchToVacuum(mug.transform.position);
+        HoldVacuum(true, 0.2f);
+        Assert.True(mug.dontStartNewTransfer);
+        EagerScenes.instance.GoToScene(Elsewhere, true);
+        EngineHost.Seconds(0.5f);
+        EagerScenes.instance.GoToScene(Props.Basic, false);
+        EngineHost.Seconds(0.5f);
+        Assert.Equal(Props.Basic, ActiveScene);
+        Assert.Equal(20f, mug.currentVacuumValueCapped);
+
+        PointAt(mug.transform.position);
+        Press(true, 1.5f);
+        Assert.Equal(0f, mug.currentVacuumValueCapped);
+    }
+
     // An eaten mug stays eaten: its scene saves it when the player leaves for another scene, it is still a ghost on
     // coming back, and after quitting and starting again in that scene it is loaded eaten.
     [Fact]
