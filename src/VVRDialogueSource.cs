@@ -103,7 +103,7 @@ public class VVRDialogueSource : MonoBehaviour {
 	public DialoguePlaybackInstance InterruptWithClip(AudioClip rawAudioClip, bool enqueueIfCantInterrupt = false, bool stackInterruptions = false) {
 		NPCDialogueClip cClip = new NPCDialogueClip();
 		cClip.clip = rawAudioClip;
-		return InterruptWithClip(cClip, enqueueIfCantInterrupt, false);
+		return InterruptWithClip(cClip, enqueueIfCantInterrupt, stackInterruptions);
 	}
 	/* interrupts current clip if it's appropriate to, and stream with _interrupt */
 	public DialoguePlaybackInstance InterruptWithClip(NPCDialogueClip dialogueClip, bool enqueueIfCantInterrupt = false, bool stackInterruptions = false, bool forceNoRecordScratch = false) {
