@@ -21,4 +21,8 @@ public class  ObjectToast : ObjectBase {
             KitchenToastManager.RemoveToast(this);
     }
 
+    void OnDestroy() {
+        VVRConsumable.OnVacuumedUpEvent -= onConsumed;
+    }
+
 }

@@ -75,6 +75,10 @@ public class VVRLogDisplay : MonoBehaviour {
 		Activate( false );
 	}
 
+	void OnDestroy() {
+		Application.logMessageReceived -= handleLog;
+	}
+
 	public void ToggleActive() {
 		Activate( !activated );
 	}
