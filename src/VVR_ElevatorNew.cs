@@ -152,8 +152,8 @@ public class VVR_ElevatorNew : SceneBehaviorManager
         }
         
 
-        // With no headset component the elevator resets to its current floor; the check after this
-        // still reads headsetFloor.
+        // With no headset component the elevator resets to its current floor and the headset
+        // comparison after this is skipped.
         if (currentHeadset == null)
         {
             Debug.LogError("ALL ELEVATOR HEADSETS NEED A ElevatorHeadset SCRIPT");
@@ -163,7 +163,7 @@ public class VVR_ElevatorNew : SceneBehaviorManager
         // A different headset means the player entered somewhere else, so the elevator resets to
         // that headset's floor. With the same headset a ride in progress continues, and input
         // stays locked.
-        if(currentHeadset != lastHeadset)
+        else if(currentHeadset != lastHeadset)
         {
             ResetElevatorScene(currentHeadset.headsetFloor);
             Debug.Log("TRYING TO RESET ELEVATOR");

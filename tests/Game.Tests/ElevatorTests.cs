@@ -7,7 +7,7 @@ using KeyStates = ElevatorSaveData.KeyStates;
 public class ElevatorTests : ArchiveWorld
 {
     const string Elevator = "VVR_BACKSTAGE_ELEVATOR";
-    Headset elevatorHeadset;
+    Headset elevatorHeadset, plainHeadset;
     VVR_ElevatorNew elevator;
     ElevatorDoorController doors;
     ObjectButton doorButton;
@@ -29,6 +29,7 @@ public class ElevatorTests : ArchiveWorld
         {
             elevatorHeadset = LyingHeadset(Elevator, scene.transform, new Vector3(0, 0, 0.8f));
             elevatorHeadset.gameObject.AddComponent<ElevatorHeadset>();
+            plainHeadset = LyingHeadset(Elevator, scene.transform, new Vector3(0.6f, 0, 0.8f));
         });
         Level(Elevator, BuildElevator);
     }
@@ -220,6 +221,21 @@ public class ElevatorTests : ArchiveWorld
         Assert.Same(kindaBouncy, ball.GetComponent<Collider>().material);
         Assert.True(chazA.eyeColorMat.color == Color.red && chazB.eyeColorMat.color == Color.red);
         Assert.True(chazB.GetWalking());
+    }
+
+    // Back in backstage, the player lets go of the elevator's headset and puts on another one to the elevator, one
+    // with no floor of its own: the player gets in, and the elevator stays on the floor it was left on.
+    [Fact]
+    public void AnotherHeadsetToTheElevatorKeepsItsFloor()
+    {
+        EnterElevator();
+        RideTo(2);
+        TakeOff();
+        Wait(() => ActiveScene == EagerScenes.backstageLevel, 5f);
+        Click();
+        PutOn(plainHeadset);
+        EngineHost.Seconds(1f);
+        Assert.True(floors[2].activeSelf && !floors[1].activeSelf);
     }
 
     // The key as the save left it: flying, docked (held still, glowing, to music), or gone with the safe open.
