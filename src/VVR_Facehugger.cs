@@ -130,7 +130,9 @@ public class VVR_Facehugger : MonoBehaviour {
                 p.Stop();
             }
 
-            Manipulator.instance.Drop(true);
+            if (GetComponent<ObjectBase>().isGrabbed) {
+                Manipulator.instance.Drop(true);
+            }
             this.enabled = false;
         }
     }
