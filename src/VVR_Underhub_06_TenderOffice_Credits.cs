@@ -23,6 +23,11 @@ public class VVR_Underhub_06_TenderOffice_Credits : SceneBehaviorManager
     [SerializeField]
     [HideInInspector]
     Transform[] FixedJointTransforms;
+    /// <summary>
+    /// Each fixed joint's partner, read when the room is first shown, so a joint put back links the
+    /// same two bodies.
+    /// </summary>
+    Rigidbody[] FixedJointConnectedBodies;
 
     /// <summary>
     /// Scratch poses captured at the start of each reset, sized in CacheObjectTransforms so the
@@ -38,6 +43,20 @@ public class VVR_Underhub_06_TenderOffice_Credits : SceneBehaviorManager
     public float ResetObjectDuration;
 
     [SerializeField] FreeDrawStylus mStylus;
+
+    protected override void OnFirstTimeSceneActivated()
+    {
+        base.OnFirstTimeSceneActivated();
+        FixedJointConnectedBodies = new Rigidbody[FixedJointTransforms.Length];
+        for (int i = 0; i < FixedJointTransforms.Length; i++)
+        {
+            FixedJoint joint = FixedJointTransforms[i].GetComponent<FixedJoint>();
+            if (joint != null)
+            {
+                FixedJointConnectedBodies[i] = joint.connectedBody;
+            }
+        }
+    }
 
     protected override void OnSceneActivated()
     {
@@ -167,6 +186,7 @@ public class VVR_Underhub_06_TenderOffice_Credits : SceneBehaviorManager
             {
                 joint = FixedJointTransforms[i].gameObject.AddComponent<FixedJoint>();
                 joint.breakForce = 20f;
+                joint.connectedBody = FixedJointConnectedBodies[i];
             }
         }
 

@@ -101,4 +101,35 @@ public class UnderhubTests : World
         Assert.False(chair.isKinematic);
         Assert.Equal(20f, lamp.GetComponent<FixedJoint>().breakForce);
     }
+
+    // A fixed joint that broke off is put back between the same two bodies: the lamp hangs on its desk again.
+    [Fact]
+    public void CreditsRoomJoinsABrokenJointToItsPartnerAgain()
+    {
+        Rigidbody desk = null, lamp = null;
+        Level("VVR_UNDERHUB_06_TENDEROFFICE_CREDITS", scene =>
+        {
+            Transform t = scene.transform;
+            desk = Make("Desk", t, new Vector3(1, 0, 2)).AddComponent<Rigidbody>();
+            desk.isKinematic = true;
+            lamp = Make("Lamp", t, new Vector3(1, 1, 2)).AddComponent<Rigidbody>();
+            lamp.useGravity = false;
+            lamp.gameObject.AddComponent<FixedJoint>().connectedBody = desk;
+            GameObject pen = Make("Stylus", t, new Vector3(0, 0, 1));
+            pen.AddComponent<BoxCollider>();
+            pen.AddComponent<Rigidbody>().isKinematic = true;
+            FreeDrawStylus stylus = Add<FreeDrawStylus>(pen, "mCursor", Make("Cursor", t).transform, "sfxModule", Add<FreedrawSfx>(pen));
+            Add<VVR_Underhub_06_TenderOffice_Credits>(scene.gameObject, "Rigidbodies", new[] { lamp }, "InitialObjectPositions", new[] { lamp.position },
+                "InitialObjectRotations", new[] { Quaternion.identity }, "FixedJointTransforms", new[] { lamp.transform },
+                "foundObjectPositions", new Vector3[1], "foundObjectRotations", new Quaternion[1],
+                "ResetObjectCurve", RootScene.Rise(), "ResetObjectDuration", 1f, "mStylus", stylus);
+        });
+        StartIn("VVR_UNDERHUB_06_TENDEROFFICE_CREDITS");
+        EngineHost.Seconds(1.5f);
+        UnityEngine.Object.DestroyImmediate(lamp.GetComponent<FixedJoint>());
+        EagerScenes.instance.SetActiveScene(EagerScenes.StringToScene("VVR_UNDERHUB_03_FAKEDROID"));
+        EagerScenes.instance.SetActiveScene(EagerScenes.StringToScene("VVR_UNDERHUB_06_TENDEROFFICE_CREDITS"));
+        EngineHost.Seconds(1.5f);
+        Assert.Same(desk, lamp.GetComponent<FixedJoint>().connectedBody);
+    }
 }
