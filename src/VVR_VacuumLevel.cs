@@ -172,7 +172,7 @@ public class VVR_VacuumLevel : SceneBehaviorJob
 
         for (int i = 0; i < stars.Length; ++i)
         {
-            stars[stars.Length - 1].gameObject.SetActive(false);
+            stars[i].gameObject.SetActive(false);
             emptyStars[i].SetActive(false);
         }
 
@@ -340,9 +340,9 @@ public class VVR_VacuumLevel : SceneBehaviorJob
 
         // vaccumedMugs ends up true only when every mug is fully consumed; with no mugs it stays
         // false.
+        vaccumedMugs = mugs.Length > 0;
         for (int i = 0; i < mugs.Length; ++i)
         {
-            vaccumedMugs = true;
             if (mugs[i].currentObjectState != VVRConsumable.objectState.fullyConsumedGlimmer)
             {
                 vaccumedMugs = false;
@@ -353,9 +353,9 @@ public class VVR_VacuumLevel : SceneBehaviorJob
 
         yield return GlobalCoroutineContainer.SafeWaitForSeconds(0.5f, this);
 
+        vaccumedMugs = mugs.Length > 0;
         for (int i = 0; i < mugs.Length; ++i)
         {
-            vaccumedMugs = true;
             if (mugs[i].currentObjectState != VVRConsumable.objectState.fullyConsumedGlimmer)
             {
                 vaccumedMugs = false;
@@ -375,9 +375,9 @@ public class VVR_VacuumLevel : SceneBehaviorJob
                 vocalPoint.PurgeAllDialogue();
                 break;
             }
+            vaccumedMugs = mugs.Length > 0;
             for (int i = 0; i < mugs.Length; ++i)
             {
-                vaccumedMugs = true;
                 if (mugs[i].currentObjectState != VVRConsumable.objectState.fullyConsumedGlimmer)
                 {
                     vaccumedMugs = false;
@@ -400,9 +400,9 @@ public class VVR_VacuumLevel : SceneBehaviorJob
                 count = 0f;
             }
 
+            vaccumedMugs = mugs.Length > 0;
             for (int i = 0; i < mugs.Length; ++i)
             {
-                vaccumedMugs = true;
                 if (mugs[i].currentObjectState != VVRConsumable.objectState.fullyConsumedGlimmer)
                 {
                     vaccumedMugs = false;

@@ -93,4 +93,28 @@ public class VacuumLevelTests : JobWorld
         Assert.False(PersistentDataManager.GetUnion3Completed());
         Assert.True(EngineHost.Until(() => PersistentDataManager.GetJobState() == VVR_HUB.JobStates.ButterSnack, 10f));
     }
+
+    // Once the vacuum is given every star is put away; with the first mug out of reach, emptying only the last one
+    // does not move the union on.
+    [Fact]
+    public void TheStarsAreHiddenAndEveryMugMustBeEmptied()
+    {
+        Build();
+        PersistentDataManager.OverwriteHubState(VVR_HUB.HubStates.HubGiveJobs);
+        PersistentDataManager.OverwriteJobState(VVR_HUB.JobStates.Union2Vacuum);
+        StartIn("VVR_LVL__HUB");
+        UnionStapler stapler = hubScene.u2Stapler;
+        Assert.True(EngineHost.Until(() => stapler.gameObject.activeInHierarchy && stapler.phoneRing.spatializedSource.isPlaying, 30f));
+        PutOn(stapler.gameObject, "VVR_LVL_VACUUM");
+        Assert.True(EngineHost.Until(() => Manipulator.instance.hasVacuum, 60f));
+        Assert.All(level.stars, s => Assert.False(s.gameObject.activeSelf));
+        mugs[0].transform.position = new Vector3(-3f, 0, 0.6f);
+        SwipeTool();
+        EngineHost.Seconds(1f);
+        Vacuum(mugs[1].transform.position, true, 2f);
+        Assert.Equal(VVRConsumable.objectState.fullyConsumedGlimmer, mugs[1].currentObjectState);
+        Assert.NotEqual(VVRConsumable.objectState.fullyConsumedGlimmer, mugs[0].currentObjectState);
+        EngineHost.Seconds(5f);
+        Assert.False(level.rightLight.activeSelf);
+    }
 }
