@@ -85,7 +85,9 @@ public class WordsSceneManager : MonoBehaviour
 				Color c = Random.ColorHSV (0, 1, 1, 1, 1, 1);
 				// Setting sharedMaterial.color changes every renderer that shares the material
 				// taken from one of the first four words.
-				spawnedText.GetComponent<Renderer> ().sharedMaterial = FlyingText.GetObject(sentence1List[tmp]).GetComponent<Renderer> ().sharedMaterial;
+				GameObject materialSource = FlyingText.GetObject(sentence1List[tmp]);
+				spawnedText.GetComponent<Renderer> ().sharedMaterial = materialSource.GetComponent<Renderer> ().sharedMaterial;
+				Destroy (materialSource);
 				spawnedText.GetComponent<Renderer> ().sharedMaterial.color = c;
 			}
 

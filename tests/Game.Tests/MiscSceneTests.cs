@@ -36,6 +36,31 @@ public class MiscSceneTests : World
         Assert.DoesNotContain(propsBefore[0], Get<ObjectSpawner>(words, "objSpawn").pointObjects);
     }
 
+    // From the sixth word on a word takes its colour from one of the first four, and no extra text is left behind.
+    [Fact]
+    public void LateWordsLeaveNoExtraText()
+    {
+        WordsSceneManager words = null;
+        Level("VVR_LVL_JACOBS_LADDER", scene =>
+        {
+            GameObject prop = Make("Prop", scene.transform);
+            prop.SetActive(false);
+            ObjectSpawner spawner = Add<ObjectSpawner>(Make("Spawner", scene.transform), "objects", new[] { prop }, "sampleNumber", 3);
+            words = Add<WordsSceneManager>(Make("Words", scene.transform), "sentence1", "Where Do We Go From Here", "spawnPoint", Make("SpawnPoint", scene.transform, new Vector3(0, 0, 2f)).transform,
+                "groundMat", RootScene.Mat("Ground"), "objSpawn", spawner);
+        });
+        StartIn("VVR_LVL_JACOBS_LADDER");
+        foreach (string word in new[] { "where", "do", "we", "go", "from" })
+        {
+            GameObject hanging = null;
+            Assert.True(EngineHost.Until(() => (hanging = GameObject.Find(word)) != null && hanging.GetComponent<FixedJoint>() != null, 3f));
+            Object.DestroyImmediate(hanging.GetComponent<FixedJoint>());
+        }
+        Assert.True(EngineHost.Until(() => GameObject.Find("here") != null, 1f));
+        EngineHost.Frame();
+        Assert.Equal(6, Object.FindObjectsOfType<TextMesh>().Length);
+    }
+
     // The propeller's spin sets the wind: calm settings when still, full gust settings at one turn a second.
     [Fact]
     public void PropellerSpinSetsTheWind()
