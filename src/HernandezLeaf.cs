@@ -221,7 +221,7 @@ public class HernandezLeaf : ObjectBase
             // Axis is horizontal and perpendicular to the outward vector, so rotating 30 degrees
             // about it tilts the push off the horizontal.
             Vector3 rotationAxis = Vector3.Cross(centerToUs, Vector3.up);
-            Vector3 dropOffVec = Quaternion.AngleAxis(30, rotationAxis) * centerToUs;
+            Vector3 dropOffVec = Quaternion.AngleAxis(manualDropOffAngle, rotationAxis) * centerToUs;
             this.transform.SetParent(detachedParent);
             mRigidbody.AddForce(dropOffVec.normalized * manualDropOffForceMag);
             Debug.DrawLine(this.transform.position, this.transform.position + (dropOffVec.normalized * manualDropOffForceMag), Color.red, 99f);

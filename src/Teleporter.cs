@@ -77,8 +77,8 @@ public class Teleporter : MonoBehaviour
 
     // headroom/collision check stuff
     public float headroomSphereRadius = 0.35f;
-    private RaycastHit[] headroomHits = new RaycastHit[20];
-    private Collider[] headroomCols = new Collider[20];
+    private RaycastHit[] headroomHits = new RaycastHit[nHeadRoomHits];
+    private Collider[] headroomCols = new Collider[nHeadRoomHits];
     private const int nHeadRoomHits = 20;
     private Vector3? spherecastLoc;               // the location of the spherecast check for headroom
     private bool spherecastHit;
