@@ -169,7 +169,7 @@ public class BoidController : MonoBehaviour
 		// spread.
 		Quaternion rot = Quaternion.Slerp(t.rotation, Random.rotation, 0.3f);
 
-		GameObject boid = Instantiate(boidPrefab, position, rot) as GameObject;
+		GameObject boid = Instantiate(boidPrefab, position, rot);
 
         
 		boid.name = "boid__";

@@ -515,7 +515,7 @@ public class ChazController : MonoBehaviour {
 			yield return null;
 		}
 		//hide the lazered object, show ash
-		lazerAsh = Instantiate(lazerAshPrefab, lazeredObject.transform.position, lazeredObject.transform.rotation) as GameObject;
+		lazerAsh = Instantiate(lazerAshPrefab, lazeredObject.transform.position, lazeredObject.transform.rotation);
 		// Ash is parented to the active scene root so it belongs to that scene and not to the
 		// creature.
 		lazerAsh.transform.parent = EagerScenes.instance.activeScene.transform;

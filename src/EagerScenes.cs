@@ -780,7 +780,7 @@ public class EagerScenes : MonoBehaviour
 	}
 
 	public Headset CreateNewHeadset(string sceneName){
-		newHeadset = GameObject.Instantiate(headsetPrefab, EagerHeadsetManager.instance.transform) as GameObject;
+		newHeadset = GameObject.Instantiate(headsetPrefab, EagerHeadsetManager.instance.transform);
 		newHeadset.name = sceneName + " Headset";
 		newHeadset.SetActive(false);
 		newHeadset.GetComponent<Headset>().sceneName = sceneName;

@@ -377,8 +377,8 @@ public class ObjectToaster : ObjectBase {
         if (generateNewToast) {
             toastCopyTemplate.SetActive(true);
 
-            toastLeft   = Instantiate(toastCopyTemplate) as GameObject;
-            toastRight  = Instantiate(toastCopyTemplate) as GameObject;
+            toastLeft   = Instantiate(toastCopyTemplate);
+            toastRight  = Instantiate(toastCopyTemplate);
 
             toastCopyTemplate.SetActive(false);
         } else if (loaf.Count > 1) {

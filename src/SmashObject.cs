@@ -16,7 +16,7 @@ public class SmashObject : MonoBehaviour
 			foreach (var item in smashPieces) {
 				// Each piece inherits the parent's linear and angular velocity so the shards keep
 				// flying the same way.
-				var go = Instantiate (item, transform.position, Random.rotation) as GameObject;
+				var go = Instantiate (item, transform.position, Random.rotation);
 				go.GetComponent<Rigidbody> ().velocity = GetComponent<Rigidbody> ().velocity;
 				go.GetComponent<Rigidbody> ().angularVelocity = GetComponent<Rigidbody> ().angularVelocity;
 			}

@@ -481,7 +481,7 @@ public class Teleporter : MonoBehaviour
         {
             // The pool grows until it holds exactly marchingDashes − 1 dashes. It shrinks from the
             // front when the count drops.
-            GameObject createdDash = Instantiate(lineDash, pos, Quaternion.identity, lineDashParent.transform) as GameObject;
+            GameObject createdDash = Instantiate(lineDash, pos, Quaternion.identity, lineDashParent.transform);
             createdDash.transform.localScale = new Vector3(1, 1, 1) * dashScaleCoefficient;
             lineDashes.Add(createdDash);
         }
