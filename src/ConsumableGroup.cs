@@ -54,7 +54,7 @@ public class ConsumableGroup : MonoBehaviour
 
         // If every entry is inactive the divisor is 0 and the float result is NaN, not an
         // exception.
-        float completion = consumableCount / ((float)mConsumables.Length - (float)inactives);
+        float completion = consumableCount / (mConsumables.Length - inactives);
 
         return completion;
     }

@@ -86,7 +86,7 @@ public class EnumSwitchObject : ObjectBase
             // Options are spread evenly from startAngle across the span. With three options and
             // the 0..90 setup, i = 1 gives 0 + (-pi/2)(1/2) = -pi/4.
             if (options.Length > 1)
-                ang = (Mathf.PI / 180f) * startAngle + startEndAngle * ((float)i / (float)(options.Length - 1));
+                ang = (Mathf.PI / 180f) * startAngle + startEndAngle * ((float)i / (options.Length - 1));
             else
                 ang = (Mathf.PI / 180f) * startAngle;
             Vector3 normalizedOffset = (transform.right * Mathf.Cos(ang) + transform.up * Mathf.Sin(ang)).normalized;
@@ -168,7 +168,7 @@ public class EnumSwitchObject : ObjectBase
         base.GrabUpdate();
 
         //Determine how far away from being subject to a next or previous toggle we have to be
-        float min = Mathf.Abs(this.clockwiseDeltaAngle((Mathf.PI / 180f) * startAngle, (Mathf.PI / 180f) * endAngle) / (float)(options.Length - 1));
+        float min = Mathf.Abs(this.clockwiseDeltaAngle((Mathf.PI / 180f) * startAngle, (Mathf.PI / 180f) * endAngle) / (options.Length - 1));
 
         Vector3 previousOrientationStableHandle = controllerTwistComparision * Vector3.right;
         Vector3 currentOrientationStableHandle = GvrController.Orientation * Vector3.right;

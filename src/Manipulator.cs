@@ -476,10 +476,10 @@ public class Manipulator : MonoBehaviour {
                 // stepping back by 2 (one full cycle) keeps the lerp going the short way round the
                 // 0..2 loop, e.g. 1.9 toward 0 becomes -0.1 toward 0 instead of sweeping back
                 // through 1.
-                if (Mathf.Abs(currentAnimState - (float)gameplayAnimState) > 1f)
+                if (Mathf.Abs(currentAnimState - gameplayAnimState) > 1f)
                     currentAnimState -= 2f;
 
-                currentAnimState = Mathf.Lerp(currentAnimState, (float)gameplayAnimState, Time.deltaTime * 9f);
+                currentAnimState = Mathf.Lerp(currentAnimState, gameplayAnimState, Time.deltaTime * 9f);
 
             }
 

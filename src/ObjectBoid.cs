@@ -917,7 +917,7 @@ public class ObjectBoid : ObjectBase
 
             // The divisor is cnt, which includes this boid while its own collider is skipped, so
             // the target plus the neighbours are divided by exactly cnt entries.
-            avg = 1f / (float)cnt;
+            avg = 1f / cnt;
 
             // final position calculations
             alignment *= avg;

@@ -312,7 +312,7 @@ public class SeaShell : ObjectBase
                 // Heard if skipping is allowed, the clip ended during a fade out, or playback
                 // passed allowSkipPercent of its samples, e.g. past 50,000 of 100,000 samples at
                 // 0.5.
-                if (skipOnDrop || currentClipCanBeSkipped || (!currentClipCanBeSkipped && shellSource.timeSamples > Mathf.FloorToInt((float)shellSource.clip.samples * allowSkipPercent)))
+                if (skipOnDrop || currentClipCanBeSkipped || (!currentClipCanBeSkipped && shellSource.timeSamples > Mathf.FloorToInt(shellSource.clip.samples * allowSkipPercent)))
                 {
                     if(!sentFinishedMessage)
                     {
@@ -349,7 +349,7 @@ public class SeaShell : ObjectBase
                     
                 doSink = true;
             }
-            else if (skipOnDrop || currentClipCanBeSkipped || (!currentClipCanBeSkipped && shellSource.timeSamples > Mathf.FloorToInt((float)shellSource.clip.samples * allowSkipPercent)))
+            else if (skipOnDrop || currentClipCanBeSkipped || (!currentClipCanBeSkipped && shellSource.timeSamples > Mathf.FloorToInt(shellSource.clip.samples * allowSkipPercent)))
             {
                 if (!doSink && !sentFinishedMessage)
                 {

@@ -538,7 +538,7 @@ public class VVR_HUB : SceneBehaviorManager
 			case (JobStates.LOOP):
 				// The cast to int is redundant, since the int overload of Random.Range is already
 				// exclusive of the upper bound, so any loop intro can be picked.
-				chazDialogueSource.ForcePlayClipOverwrite(hubContent.dialogue.endlessDesireIntro[(int)Random.Range(0, hubContent.dialogue.endlessDesireIntro.Length)]);
+				chazDialogueSource.ForcePlayClipOverwrite(hubContent.dialogue.endlessDesireIntro[Random.Range(0, hubContent.dialogue.endlessDesireIntro.Length)]);
 				break;
 		}
 		Debug.Log("<color=blue>Job Ready</color>");
@@ -1022,7 +1022,7 @@ public class VVR_HUB : SceneBehaviorManager
 		// The job only advances while the next value is at most 7, the index of LOOP. Once LOOP is
 		// reached it stays there, and that job repeats.
 		if((int)PersistentDataManager.GetJobState() + 1 <= 7) {
-            PersistentDataManager.OverwriteJobState((JobStates)(PersistentDataManager.GetJobState() + 1));
+            PersistentDataManager.OverwriteJobState(PersistentDataManager.GetJobState() + 1);
             jobState = PersistentDataManager.GetJobState();
         }
 
