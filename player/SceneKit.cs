@@ -55,7 +55,6 @@ public static class SceneKit
     // A blank placeholder clip for missing art, with the length the game's timing needs.
     public static AudioClip Clip(string name, float seconds = 1f)
     {
-        AudioClip clip = AudioClip.Create(name, Mathf.Max(1, (int)(seconds * 1000)), 1, 1000, false);
-        return clip;
+        return AudioClip.Create(name, Mathf.Max(1, (int)(seconds * 1000)), 1, 1000, false);
     }
 }

@@ -36,9 +36,9 @@ public class FeedbackDialogueGroup
 
         }
 
-        var tmp = feedbackDialogue[dialogueIndex];
+        var clip = feedbackDialogue[dialogueIndex];
         dialogueIndex++;
-        return tmp; // We're being fired! return the clip this npc wants to say.
+        return clip; // We're being fired! return the clip this npc wants to say.
     }
 
     /// <summary>
@@ -46,8 +46,7 @@ public class FeedbackDialogueGroup
     /// </summary>
     public AudioClip FireFeedbackClip(int index)
     {
-        var tmp = feedbackDialogue[index];
-        return tmp;
+        return feedbackDialogue[index];
     }
 }
 

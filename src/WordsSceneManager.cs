@@ -79,20 +79,18 @@ public class WordsSceneManager : MonoBehaviour
 				RandomChangeHue (spawnedText.GetComponent<Renderer> ().material);
 
 			} else {
-				int tmp = 0;
-				tmp = Random.Range (0, 4);
+				int wordIndex = Random.Range (0, 4);
 
 				Color c = Random.ColorHSV (0, 1, 1, 1, 1, 1);
 				// Setting sharedMaterial.color changes every renderer that shares the material
 				// taken from one of the first four words.
-				GameObject materialSource = FlyingText.GetObject(sentence1List[tmp]);
+				GameObject materialSource = FlyingText.GetObject(sentence1List[wordIndex]);
 				spawnedText.GetComponent<Renderer> ().sharedMaterial = materialSource.GetComponent<Renderer> ().sharedMaterial;
 				Destroy (materialSource);
 				spawnedText.GetComponent<Renderer> ().sharedMaterial.color = c;
 			}
 
-			float tmp2 = RandomChangeHue (groundMat.GetFloat ("_Hue"));         
-			groundMat.SetFloat ("_Hue", tmp2);
+			groundMat.SetFloat ("_Hue", RandomChangeHue (groundMat.GetFloat ("_Hue")));
 			objSpawn.ChangeObjects ();     
 		}
 		stringIndex++;
