@@ -228,9 +228,9 @@ public class BoidSoundPool : MonoBehaviour
     private void determineActiveBoids()
     {
         
-        // b1 is overwritten for every boid, so after the loops it reflects only the last boid of
-        // the last controller, and it is false when there are no controllers.
-        bool b1 = false;
+        // boidEngaged is overwritten for every boid, so after the loops it reflects only the last
+        // boid of the last controller, and it is false when there are no controllers.
+        bool boidEngaged = false;
         // For each boid controller
         if (boidControllers.Count > 0)
         {
@@ -243,22 +243,22 @@ public class BoidSoundPool : MonoBehaviour
                     ObjectBoid tempObject = boidControllers[i].boidList[j];
 
                     // Check if this boid is hugging, chasing or searching
-                    b1 = tempObject.currentAction == ObjectBoid.actionMode.hugging || tempObject.currentBehavior == ObjectBoid.behaviorMode.chase || tempObject.currentBehavior == ObjectBoid.behaviorMode.search;
+                    boidEngaged = tempObject.currentAction == ObjectBoid.actionMode.hugging || tempObject.currentBehavior == ObjectBoid.behaviorMode.chase || tempObject.currentBehavior == ObjectBoid.behaviorMode.search;
 
                     // Squared distance, so distanceBuffer is compared in squared units: a buffer
                     // of 3 with a candidate at 4 (2 m) only displaces entries above 7 (about 2.65
                     // m).
-                    float temp = (SqDistance(Camera.main.transform.position, tempObject.transform.position));
+                    float sqrDistance = (SqDistance(Camera.main.transform.position, tempObject.transform.position));
 
 
                     if (!nearbyBoidsContains(tempObject))
                     {
-                        BoidSoundObject temp2;
+                        BoidSoundObject nearbyBoid;
                         if (nearbyBoids.Count < maxNearbyBoids)
                         {
 
-                            temp2 = new BoidSoundObject(temp, tempObject);
-                            nearbyBoids.Add(temp2);
+                            nearbyBoid = new BoidSoundObject(sqrDistance, tempObject);
+                            nearbyBoids.Add(nearbyBoid);
                         }
                         else
                         {
@@ -267,7 +267,7 @@ public class BoidSoundPool : MonoBehaviour
                             {
                                 float tempDist = nearbyBoids[k].distance;
                                 // The boid must be further away by the distance buffer to be switched out
-                                if ((temp + distanceBuffer) < tempDist)
+                                if ((sqrDistance + distanceBuffer) < tempDist)
                                 {
                                     // Among all entries beaten by the buffer, the farthest one is
                                     // the one replaced.
@@ -291,8 +291,8 @@ public class BoidSoundPool : MonoBehaviour
                                 nearbyBoids[playerBufferIndex].playingFlying = false;
                                 nearbyBoids.RemoveAt(playerBufferIndex);
 
-                                temp2 = new BoidSoundObject(temp, tempObject);
-                                nearbyBoids.Add(temp2);
+                                nearbyBoid = new BoidSoundObject(sqrDistance, tempObject);
+                                nearbyBoids.Add(nearbyBoid);
                             }
                         }
                     }
@@ -300,7 +300,7 @@ public class BoidSoundPool : MonoBehaviour
             }
         }
 
-        if(!b1)
+        if(!boidEngaged)
         {
             StopBoidMusic(0.5f);
         }

@@ -32,7 +32,7 @@ public class ImpactSoundPool : MonoBehaviour
 		
 		// soundType doubles as the index into audioEvents, so that array's order must match the
 		// enum.
-		int micx = (int)emitter.soundType;
+		int soundTypeIndex = (int)emitter.soundType;
 
 		if(grabbedObjectSoundEmitter != null) //do a seperate instance for grabbed objects, in case of compounding useless sounds.
 		{
@@ -40,8 +40,8 @@ public class ImpactSoundPool : MonoBehaviour
 			{
 				// Volume scaling per route: grabbed 1.7x, last grabbed 1.3x, pooled 0.7x; a 0.5
 				// hit gives 0.85, 0.65 and 0.35.
-				audioEvents[micx].randVolume = vol*1.7f;
-				grabbedObjectSoundEmitter.PlayImpactSound(audioEvents[micx]);
+				audioEvents[soundTypeIndex].randVolume = vol*1.7f;
+				grabbedObjectSoundEmitter.PlayImpactSound(audioEvents[soundTypeIndex]);
 				return;
 			}
 
@@ -50,8 +50,8 @@ public class ImpactSoundPool : MonoBehaviour
 		{
 			if(emitter == lastGrabbedObjectSoundEmitter.GetAttachedObject())
 			{
-				audioEvents[micx].randVolume = vol*1.3f;
-				lastGrabbedObjectSoundEmitter.PlayImpactSound(audioEvents[micx]);
+				audioEvents[soundTypeIndex].randVolume = vol*1.3f;
+				lastGrabbedObjectSoundEmitter.PlayImpactSound(audioEvents[soundTypeIndex]);
 				return;
 			}
 
@@ -64,8 +64,8 @@ public class ImpactSoundPool : MonoBehaviour
 			{
 				pool[i].gameObject.SetActive(true);
 				pool[i].SetAttachedObject(emitter);
-				audioEvents[micx].randVolume = vol*0.7f;
-				pool[i].PlayImpactSound(audioEvents[micx]);
+				audioEvents[soundTypeIndex].randVolume = vol*0.7f;
+				pool[i].PlayImpactSound(audioEvents[soundTypeIndex]);
 				succesfulPlay = true;
 				return;
 			}
@@ -85,7 +85,7 @@ public class ImpactSoundPool : MonoBehaviour
 				newImpactEmitter.gameObject.SetActive(true);
 				// This emitter is created without copying the base source settings and plays with
 				// the event's current randVolume, not the 0.7x scaling.
-				newEmitter.PlayImpactSound(audioEvents[micx]);
+				newEmitter.PlayImpactSound(audioEvents[soundTypeIndex]);
 			}
 		}
 	}

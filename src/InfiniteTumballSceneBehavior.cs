@@ -202,11 +202,11 @@ public class InfiniteTumballSceneBehavior : SceneBehaviorManager
         PlayerTumbleweed.transform.position = UnityEngine.Camera.main.transform.position + Vector3.up * 10f + UnityEngine.Camera.main.transform.forward * 3f;
 
         // set the oppeonent tumbleweed randomly within the circle
-        float random01 = Random.Range(0f, Mathf.PI * 2f);
+        float randomAngle = Random.Range(0f, Mathf.PI * 2f);
         // Dropped between a quarter and three quarters of the blowback radius, so it starts inside
         // the playing circle.
         float randomRadius = Random.Range(0.25f, 0.75f) * BlowbackThreshold;
-        OpponentTumbleweed.transform.position = new Vector3(Mathf.Cos(random01) * randomRadius, 10f, Mathf.Sin(random01) * randomRadius);
+        OpponentTumbleweed.transform.position = new Vector3(Mathf.Cos(randomAngle) * randomRadius, 10f, Mathf.Sin(randomAngle) * randomRadius);
     }
 
     // set up the timer for overtime!

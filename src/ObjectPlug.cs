@@ -24,7 +24,7 @@ public class ObjectPlug : ObjectBase {
 	Vector3		startPosition;
 	Vector3		targetPosition;
 	Quaternion	startRotation;
-	Quaternion	targeRotation;
+	Quaternion	targetRotation;
 
 	bool		isActive;
 

@@ -38,9 +38,9 @@ public class SerializeMeshes
             meshName = meshName + " (" + num + ")";
         }
 
-        string files = directory + meshName + ".obj";
+        string filePath = directory + meshName + ".obj";
         // With uniquifyName false, an existing file of the same name is overwritten.
-        using (StreamWriter sw = new StreamWriter(files))
+        using (StreamWriter sw = new StreamWriter(filePath))
         {
             for (int i = 0; i < m.vertices.Length; i++)
             {
