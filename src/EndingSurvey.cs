@@ -322,41 +322,41 @@ public class EndingSurvey : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Word-wraps the question at questionLineLength characters per line. Each candidate is temp
-	/// plus a space plus the word, so the first line gains a leading space, which the final
-	/// Substring removes.
+	/// Word-wraps the question at questionLineLength characters per line. Each candidate is
+	/// currentLine plus a space plus the word, so the first line gains a leading space, which the
+	/// final Substring removes.
 	/// </summary>
 	public string SetQuestionText(string newResponse)
 	{
 		string[] strArray = newResponse.Split(' ');
 
 		string newLine = string.Empty;
-		string temp = string.Empty;
+		string currentLine = string.Empty;
 
 		foreach (string w in strArray)
 		{
-		    // append the current word to the temp string to know how long it is, but not commit...
-		    string tmptmp = temp + " " + w;
+		    // append the current word to the currentLine string to know how long it is, but not commit...
+		    string candidateLine = currentLine + " " + w;
 		    // A single word longer than the limit still goes on its own line rather than being
 		    // split. An empty first line can also appear when the first word alone is too long.
-		    if (tmptmp.Length > questionLineLength)
+		    if (candidateLine.Length > questionLineLength)
 		    {
 		        // meaning we need to start a new line, but don't lose the word, so store this word in it
 
 		        // append what we currently have in the cache to the main output string, 
-		        newLine = newLine + temp + "\n";
+		        newLine = newLine + currentLine + "\n";
 		        // and set the cache to be just the current word.
-		        temp = w;
+		        currentLine = w;
 		    }
 		    else
 		    {
-		        // the length will still be okay, continue adding to temp, but store this as the new temp, which we commit later.
-		        temp = tmptmp;
+		        // the length will still be okay, continue adding to currentLine, but store this as the new currentLine, which we commit later.
+		        currentLine = candidateLine;
 		    }
 		}
 
 		// after the loop, just add what's left to the output string.
-		newLine = newLine + temp;
+		newLine = newLine + currentLine;
 
 		//	cut off the leading character.
 		return newLine.Substring(1, newLine.Length - 1);
