@@ -87,7 +87,7 @@ public abstract class BackstageWorld : World
     // ---- the player's moves ----
 
     // The hub under the jobs: its VVR_HUB (with the panel texts its clock writes) registered, held on a child so
-    // the hub's own sequence (the hub's issue) stays out of these runs.
+    // the hub's own sequence stays out of these runs.
     protected void HubBelow()
     {
         Level("VVR_LVL__HUB", scene => Add<VVR_HUB>(Make("HubBehaviour", scene.transform), "searchingUI", Make("SearchingUI", scene.transform),
