@@ -310,13 +310,7 @@ public class DemoSceneTests : TutorialWorld
         IntoRadioBait();
         Assert.Same(baitVacuum, EagerMaster.instance.leashGrabbed);
         Assert.Equal(Manipulator.manipulatorMode.vacuum, Manipulator.instance.currentManipulatorMode);
-        PointAt(chazHead.transform.position);
-        EngineHost.Seconds(1f);
-        Click();
-        GvrController.TouchPos = new Vector2(0.5f, 0.9f);
-        GvrController.IsTouching = true;
-        EngineHost.Frame();
-        GvrController.ClickButton = true;
+        StartSuckingChazsHead();
         Wait(() => GameObject.Find("One shot audio") != null, 3f);
         Assert.True(chazHead.currentVacuumValueCapped <= chazHead.totalVacuumValue * 0.5f);
         GvrController.ClickButton = false;
@@ -328,13 +322,9 @@ public class DemoSceneTests : TutorialWorld
         Assert.Equal(3, baitSwarm.boidList.Count(b => b.currentBehavior == ObjectBoid.behaviorMode.construct));
     }
 
-    // The bait's vacuum is heard while it sucks: its sound fades in with the click held and out once let go.
-    [Fact]
-    public void RadioBaitVacuumSoundFadesInWhileSucking()
+    // Aims the bait's vacuum at Chaz's head, clicks it, and holds the click with the thumb low on the pad (suck).
+    void StartSuckingChazsHead()
     {
-        BuildRadioBait();
-        IntoRadioBait();
-        AudioSource sound = baitVacuum.GetComponent<AudioSource>();
         PointAt(chazHead.transform.position);
         EngineHost.Seconds(1f);
         Click();
@@ -342,6 +332,16 @@ public class DemoSceneTests : TutorialWorld
         GvrController.IsTouching = true;
         EngineHost.Frame();
         GvrController.ClickButton = true;
+    }
+
+    // The bait's vacuum is heard while it sucks: its sound fades in with the click held and out once let go.
+    [Fact]
+    public void RadioBaitVacuumSoundFadesInWhileSucking()
+    {
+        BuildRadioBait();
+        IntoRadioBait();
+        AudioSource sound = baitVacuum.GetComponent<AudioSource>();
+        StartSuckingChazsHead();
         EngineHost.Seconds(1f);
         Assert.True(sound.volume > 0.9f);
         GvrController.ClickButton = false;

@@ -122,10 +122,8 @@ public class VacuumTests : World
         Assert.Equal(0f, EagerMaster.instance.vacuumFill);
     }
 
-    // A suck cut off by leaving the scene (the mug hidden with it) does not hold the mug: back in the scene, the
-    // vacuum eats it.
-    [Fact]
-    public void MugLeftMidSuckCanStillBeEatenOnComingBack()
+    // A mug in the basic scene, the vacuum in hand there, and the other scene loaded to leave for.
+    VVRConsumable MugWithElsewhereLoaded()
     {
         VVRConsumable mug = null;
         Level(Props.Basic, scene => mug = Mug(scene, 20f));
@@ -134,6 +132,15 @@ public class VacuumTests : World
         EagerScenes.instance.LoadQueue(Elsewhere);
         Assert.True(EngineHost.Until(() => EagerScenes.SceneIsLoaded(Elsewhere), 10f));
         SwitchToVacuum(mug.transform.position);
+        return mug;
+    }
+
+    // A suck cut off by leaving the scene (the mug hidden with it) does not hold the mug: back in the scene, the
+    // vacuum eats it.
+    [Fact]
+    public void MugLeftMidSuckCanStillBeEatenOnComingBack()
+    {
+        VVRConsumable mug = MugWithElsewhereLoaded();
         HoldVacuum(true, 0.2f);
         Assert.True(mug.dontStartNewTransfer);
         EagerScenes.instance.GoToScene(Elsewhere, true);
@@ -153,13 +160,7 @@ public class VacuumTests : World
     [Fact]
     public void EatenMugStaysEatenAfterLeavingAndComingBack()
     {
-        VVRConsumable mug = null;
-        Level(Props.Basic, scene => mug = Mug(scene, 20f));
-        PersistentDataManager.OverwriteHasVaccum(true);
-        StartIn(Props.Basic);
-        EagerScenes.instance.LoadQueue(Elsewhere);
-        Assert.True(EngineHost.Until(() => EagerScenes.SceneIsLoaded(Elsewhere), 10f));
-        SwitchToVacuum(mug.transform.position);
+        VVRConsumable mug = MugWithElsewhereLoaded();
         Press(true, 1.5f);
         Assert.Equal(0f, mug.currentVacuumValueCapped);
 
