@@ -50,8 +50,8 @@ public class HernandezBarbellController : ObjectBase
 
     public bool NewLiftThisFrame()
     {
-        // True only in the frame a whole number is crossed, but Update overwrites oldNumLifts at
-        // its end, so readers must run before it.
+        // True from the Update in which a whole number is crossed until the next Update, which
+        // takes oldNumLifts at its start.
         return Mathf.Floor(numLifts) > Mathf.Floor(oldNumLifts);
     }
 
@@ -67,6 +67,7 @@ public class HernandezBarbellController : ObjectBase
     // Update is called once per frame
     void Update()
     {
+        oldNumLifts = numLifts;
         timeSinceLastStrokeChange += Time.deltaTime;
 
         // Extremes keep tracking the bar so a stroke is measured from its highest or lowest point,
@@ -113,8 +114,6 @@ public class HernandezBarbellController : ObjectBase
                 }
             }
         }
-
-        oldNumLifts = numLifts;
     }
 
     private void fireLiftEffect(bool up)

@@ -539,6 +539,24 @@ public class HernandezTests : StoryWorld
         Assert.DoesNotContain("buildReaction0.6", room.ear.heard);
         Assert.Equal(3, PersistentDataManager.GetHernandezRestorationMonologueIndex());
     }
+
+    // A barbell raised and lowered by more than a stroke makes one lift, told as new for the frame after the stroke.
+    [Fact]
+    public void AFullStrokeOfTheBarbellIsToldAsANewLiftOnce()
+    {
+        HernandezBarbellController barbell = null;
+        Level(Props.Basic, scene => barbell = Add<HernandezBarbellController>(Props.Box("Barbell", scene.transform, Vector3.zero)));
+        StartIn(Props.Basic);
+        var told = new List<bool>();
+        foreach (float y in new[] { 1.4f, 0f, 0f })
+        {
+            barbell.transform.position = new Vector3(0, y, 0);
+            EngineHost.Frame();
+            told.Add(barbell.NewLiftThisFrame());
+        }
+        Assert.Equal(new[] { false, true, false }, told);
+        Assert.Equal(1f, barbell.numLifts);
+    }
 }
 
 // After his death the archive's Hernandez headset leads to the post-death office, where the helper comes up to the
