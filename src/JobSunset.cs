@@ -365,8 +365,10 @@ public class JobSunset : SceneBehaviorJob {
 
 			while(boat.isPlaying) {
 				// Ramps the wind toward full volume with a frame-rate-scaled lerp for as long as
-				// the clip plays. Assumes angryWind is set, unlike the null check above.
-				angryWind.volume = Mathf.Lerp (angryWind.volume, 1.0f, Time.deltaTime);
+				// the clip plays.
+				if (angryWind != null) {
+					angryWind.volume = Mathf.Lerp (angryWind.volume, 1.0f, Time.deltaTime);
+				}
 				yield return null;
 			}
 			boat.PlayClip(tweakables.dialogueOptions.youLikeThat);

@@ -15,6 +15,7 @@ public class SunsetTests : JobWorld
     SunsetCombustable boatFire;
     List<ObjectBase> things = new List<ObjectBase>();
     Vector3 pathCenter;
+    bool windless;
 
     void EnterSunset(float monologueSeconds = 3f, float rantSeconds = 0.3f)
     {
@@ -53,7 +54,7 @@ public class SunsetTests : JobWorld
                 "boilingPoint", Make("BoilingPoint", s), "sunObj", sun);
             GvrAudioSource Sound(string name) { return RootScene.Speaker(Make(name, s), name, 1f); }
             job = Add<JobSunset>(scene.gameObject, "sunObj", sun, "boat", Voice(boat), "music", Sound("Music"), "recordScratch", Sound("Scratch"),
-                "waterBoiler", boiler, "angryWind", Sound("Wind"), "tweakables", content, "badEnding", Review("Bad", 1), "fireEnding", Review("Fire", 0),
+                "waterBoiler", boiler, "angryWind", windless ? null : Sound("Wind"), "tweakables", content, "badEnding", Review("Bad", 1), "fireEnding", Review("Fire", 0),
                 "goodEnding", Review("Good", 4), "perfectEnding", Review("Perfect", 5));
         });
         EnterJob(VVR_HUB.JobStates.Sunset, "VVR_LVL_JOBSUNSET");
@@ -84,10 +85,14 @@ public class SunsetTests : JobWorld
     }
 
     // Grabbing five things while the boat talks: each of the first four gets a reaction line; the fifth gets none, the
-    // record scratches and the boat rants, the sun sets again and again, and the review is the bad one.
-    [Fact]
-    public void GrabbingFiveThingsEscalatesWithoutAReactionToTheFifthAndGivesTheBadReview()
+    // record scratches and the boat rants, the sun sets again and again, and the review is the bad one; the same
+    // without the angry wind, which the scene may leave out.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void GrabbingFiveThingsEscalatesWithoutAReactionToTheFifthAndGivesTheBadReview(bool withoutWind)
     {
+        windless = withoutWind;
         EnterSunset(60f);
         Ears ears = job.boat.GetComponent<Ears>();
         Assert.True(Hears(job.boat, lines.beforeTheSunSets.dialogueClip, 30f));
