@@ -299,9 +299,8 @@ public class JobSunset : SceneBehaviorJob {
 					yield return null;
 				}
 				yield return GlobalCoroutineContainer.SafeWaitForSeconds (boatReactionTime, this);
-				// The state is set to completed here, so the completed block further down starts too,
-				// but CompleteJob has already switched this scene off: that block waits paused until
-				// the hub destroys the scene, and its bad review and second CompleteJob never run.
+				// The state is set to completed here; the coroutine ends after CompleteJob, so the
+				// completed block further down (the bad review) is for the angry path only.
 				mShipState = ShipState.completed;
                 // Send to review
                 if (thingsGrabbed <= 0) {
@@ -311,6 +310,7 @@ public class JobSunset : SceneBehaviorJob {
                 }
 
                 CompleteJob ();
+                yield break;
 			}
 		}
 

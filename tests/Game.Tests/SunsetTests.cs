@@ -72,6 +72,19 @@ public class SunsetTests : JobWorld
         Assert.Equal(5, SavedReview(VVR_HUB.JobStates.Sunset));
     }
 
+    // With the vacuum in hand the hub leaves the finished sunset loaded: put on again, it gives no second review.
+    [Fact]
+    public void AFinishedSunsetPutOnAgainKeepsItsReview()
+    {
+        EnterSunset();
+        PersistentDataManager.OverwriteHasVaccum(true);
+        Assert.True(EngineHost.Until(() => ActiveScene == "VVR_LVL__HUB", 60f));
+        EngineHost.Seconds(1f);
+        PutOnByHand(hubScene.jobHeadset);
+        EngineHost.Seconds(3f);
+        Assert.Equal(5, SavedReview(VVR_HUB.JobStates.Sunset));
+    }
+
     // The sun's path is a circle about its path centre (here 10 m nearer than the sun, in depth): waiting at its start
     // angle, the sun keeps that 10 m from the centre.
     [Fact]
