@@ -46,8 +46,7 @@ public class VVR_STAMPER_08 : SceneBehaviorManager
 					bestOfflineMag = workingSqrMag;
 				}
 			}
-			// Robot 2 counts only while robot 1 is powered up.
-			if (chaz2.head.activeSelf && chaz1.poweredUp && col.gameObject != chaz2.head)
+			if (chaz2.head.activeSelf && col.gameObject != chaz2.head)
 			{
 				workingSqrMag = (col.transform.position - chaz2.head.transform.position).sqrMagnitude;
 				if (chaz2.poweredUp)

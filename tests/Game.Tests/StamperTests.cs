@@ -148,11 +148,13 @@ public class StamperTests : ArchiveWorld
 
     // Three laser robots by a zone (robot 2 nearest, 3 farthest), a loose headset not working yet; the zone's trigger
     // holds the scene's manager. A headset carried into the zone is lasered to ash by the nearest powered robot; with
-    // all robots down it works at once, until the nearest robot powers up with it in the zone and lasers it.
+    // all robots down it works at once, until the nearest robot powers up with it in the zone and lasers it. Robot 1
+    // down changes nothing while robot 2 is up.
     [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void NearestPoweredRobotLasersAHeadsetBroughtIn(bool powered)
+    [InlineData(true, false)]
+    [InlineData(true, true)]
+    [InlineData(false, false)]
+    public void NearestPoweredRobotLasersAHeadsetBroughtIn(bool powered, bool firstRobotDown)
     {
         ChazController[] robots = new ChazController[3];
         Headset loose = null;
@@ -160,7 +162,7 @@ public class StamperTests : ArchiveWorld
         {
             Transform s = scene.transform;
             Vector3[] at = { new Vector3(3, 0, 3), new Vector3(2.5f, 0, 0.5f), new Vector3(5, 0, 1.5f) };
-            for (int i = 0; i < 3; i++) (robots[i] = Chaz("Robot" + i, Make("RobotRoot" + i, s).transform, at[i])).poweredUp = powered;
+            for (int i = 0; i < 3; i++) (robots[i] = Chaz("Robot" + i, Make("RobotRoot" + i, s).transform, at[i])).poweredUp = powered && !(firstRobotDown && i == 0);
             (loose = LyingHeadset(Jail, s, new Vector3(0, 0, 2.5f))).isActivated = false;
             GameObject zone = TriggerBox("LaserZone", s, new Vector3(2, 0, 1.5f), Vector3.one * 1.5f).gameObject;
             Set(scene, "mSceneBehaviour", Add<VVR_STAMPER_08>(zone, "chaz1", robots[0], "chaz2", robots[1], "chaz3", robots[2]));
@@ -175,9 +177,9 @@ public class StamperTests : ArchiveWorld
         Assert.Equal(!powered, loose.isActivated);
         if (!powered)
         {
-            robots[0].PowerUp();
+            robots[1].PowerUp();
             EngineHost.Seconds(0.3f);
-            Assert.True(lasering(0));
+            Assert.True(lasering(1));
         }
         EngineHost.Seconds(1f);
         Assert.False(loose.gameObject.activeSelf || Manipulator.instance.isGrabbing());
