@@ -144,7 +144,11 @@ public class ElizaEyeStates : MonoBehaviour
 					currentErrorString = randomizedCharacters[currentErrorToUse];
 				}
 				
-				rendererLeft.text = rendererRight.text = currentErrorString;
+				// The blank phases of the off flicker are left blank.
+				if(rendererLeft.text != string.Empty)
+				{
+					rendererLeft.text = rendererRight.text = currentErrorString;
+				}
 			}
 		}
 	}
@@ -362,8 +366,8 @@ public class ElizaEyeStates : MonoBehaviour
 
 		for(int i = 0; i < offLongFlickers; i++)
 		{
-			// Alternates between blank and currentErrorString, which Update keeps changing during
-			// EyesTurningOff.
+			// Alternates between blank and currentErrorString, which Update keeps changing while
+			// shown during EyesTurningOff.
 			rendererLeft.text = rendererRight.text = string.Empty;
 			yield return new WaitForSeconds(timeBetweenFlickersLong);
 			rendererLeft.text = rendererRight.text = currentErrorString;

@@ -327,12 +327,13 @@ public class ElizaTests : StoryWorld
     }
 
     // Filling the cave brings Eliza on and down again; powering down, her eyes show error glyphs that change every
-    // tenth of a second, not every frame.
+    // tenth of a second, not every frame, and the blank beats of their flicker (a fifth of a second) stay blank.
     [Fact]
     public void PoweringDownEyesChangeTheirErrorGlyphEveryTenthOfASecond()
     {
         Enter();
         ElizaEyeStates eyes = Get<ElizaEyeStates>(room.level, "elizaEyes");
+        eyes.timeBetweenFlickersLong = 0.2f;
         Blow(room.items["Cave"], 1f);
         Assert.True(EngineHost.Until(() => eyes.currentState == ElizaEyeStates.ElizaEyeState.EyesTurningOff, 15f));
         int held = 0, longest = 0;
@@ -345,5 +346,12 @@ public class ElizaTests : StoryWorld
             longest = Mathf.Max(longest, held);
         }
         Assert.True(longest >= 3, "longest hold " + longest + " frames");
+        int blank = 0;
+        while (eyes.currentState == ElizaEyeStates.ElizaEyeState.EyesTurningOff && blank < 6)
+        {
+            EngineHost.Frame();
+            blank = eyes.rendererLeft.text == "" ? blank + 1 : 0;
+        }
+        Assert.Equal(6, blank);
     }
 }
