@@ -58,11 +58,14 @@ public class EnumSwitchObject : ObjectBase
         base.Awake();
         startRight = transform.right;
         setUpOptions();
-        // An index set in the inspector or by OverwriteIndex before Awake is kept; only the -1
-        // default falls back to option 0.
+        // An index set in the inspector is selected; the -1 default falls back to option 0.
         if (currentIndex == -1)
         {
             setSelectedOption(0);
+        }
+        else
+        {
+            setSelectedOption(currentIndex);
         }
     }
 

@@ -58,9 +58,11 @@ public class ButtonTests : World
 
     // A rotary switch over a 90-degree arc with three options: each clockwise wrist twist of a bit more than the 45
     // degrees between options (while held) reports the next option, lights its label and turns the handle's spring
-    // to that label; past the last option it stays put.
-    [Fact]
-    public void RotarySwitchReportsTheOptionTwistedTo()
+    // to that label; past the last option it stays put. Given an option in the scene, it starts on that one.
+    [Theory]
+    [InlineData(-1)]
+    [InlineData(1)]
+    public void RotarySwitchReportsTheOptionTwistedTo(int given)
     {
         EnumSwitchObject knob = null;
         Transform panel = null;
@@ -73,15 +75,18 @@ public class ButtonTests : World
             hinge.axis = Vector3.forward;
             hinge.useSpring = true;
             knob = Add<EnumSwitchObject>(handle, "startAngle", 45f, "endAngle", 135f, "options", new[] { "A", "B", "C" },
-                "labelPrototype", prototype, "switchJoint", hinge);
+                "labelPrototype", prototype, "switchJoint", hinge, "currentIndex", given);
         });
         StartIn(Props.Basic);
         int changes = 0;
         knob.onSelectionChanged += () => changes++;
-        Assert.Equal(0, knob.currentIndex);
+        int start = Mathf.Max(given, 0);
+        Assert.Equal(start, knob.currentIndex);
+        Assert.Equal(Color.red, panel.Find("Option " + start + ": " + "ABC"[start]).GetComponent<TextMesh>().color);
+        Assert.Equal(45f - 45f * start, knob.GetComponent<HingeJoint>().spring.targetPosition, 3);
         Grab(knob.gameObject);
         float[] handleAt = { 0f, -45f };
-        for (int step = 1; step <= 3; step++)
+        for (int step = start + 1; step <= 3; step++)
         {
             Twist(50f);
             int expected = Mathf.Min(step, 2);
@@ -89,7 +94,7 @@ public class ButtonTests : World
             Assert.Equal(Color.red, panel.Find("Option " + expected + ": " + "ABC"[expected]).GetComponent<TextMesh>().color);
             if (step <= 2) Assert.Equal(handleAt[step - 1], knob.GetComponent<HingeJoint>().spring.targetPosition, 3);
         }
-        Assert.Equal(2, changes);
+        Assert.Equal(2 - start, changes);
         Assert.Equal(Color.white, panel.Find("Option 0: A").GetComponent<TextMesh>().color);
     }
 
