@@ -8,6 +8,7 @@ public class BoidSoundEmitter : MonoBehaviour {
 	private ObjectBoid attachedObject;
 	public BoidSoundPool owner;
 	public bool isPlaying;
+	private int soundsPlayed;
 
 	private void Awake() {
 		init();
@@ -37,6 +38,7 @@ public class BoidSoundEmitter : MonoBehaviour {
 			return;
 		}
 
+		soundsPlayed++;
 		mAudioSource.volume = 1f;
 		aEvent.spatializedSource = mAudioSource;
 		if (attachedObject != null) {
@@ -58,6 +60,7 @@ public class BoidSoundEmitter : MonoBehaviour {
 			return;
 		}
 
+		soundsPlayed++;
 		aEvent.spatializedSource = mAudioSource;
 		if (attachedObject != null) {
 			transform.position = attachedObject.transform.position;
@@ -104,8 +107,11 @@ public class BoidSoundEmitter : MonoBehaviour {
 	// Sets this object to it's default values, removes it from global coroutine container
 	// whatever else you need to make it work with the object pool
 	private IEnumerator Deactivate(float time) {
-		// After the wait, the object is reset and disabled so the pool can hand it out again.
+		// After the wait, the object is reset and disabled so the pool can hand it out again,
+		// unless it was given a new sound meanwhile.
+		int sound = soundsPlayed;
 		yield return GlobalCoroutineContainer.SafeWaitForSeconds (time, this);
+		if (sound != soundsPlayed) yield break;
 		attachedObject = null;
 		isPlaying = false;
 		gameObject.SetActive (false);
@@ -114,14 +120,15 @@ public class BoidSoundEmitter : MonoBehaviour {
 	// Smoothly fade out volume to zero
 	private IEnumerator FadeOut(float time) {
 		// The lerp factor t grows as it lerps from the current volume, so the fade speeds up,
-		// reaches zero within about the given time, and then stops the source. A fade held while
-		// the emitter was back in the pool leaves the sound it plays now alone.
+		// reaches zero within about the given time, and then stops the source. A fade outlived by
+		// a new sound, or held while the emitter was back in the pool, leaves that sound alone.
+		int sound = soundsPlayed;
 		float t = 0f;
-		while (t <= 1f) {
+		while (t <= 1f && sound == soundsPlayed) {
 			t += Time.deltaTime / time;
 			mAudioSource.volume = Mathf.Lerp (mAudioSource.volume, 0f, t);
 			yield return null;
 		}
-		if (!isPlaying) mAudioSource.Stop ();
+		if (sound == soundsPlayed) mAudioSource.Stop ();
 	}
 }

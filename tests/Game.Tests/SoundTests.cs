@@ -157,7 +157,8 @@ public class SoundTests : World
 
     // Boids placed in the backstage level (as its swarm is) with a timer that sets them searching: while the
     // level is shown one boid's flying loop plays; once they search, the three music layers start together,
-    // only the first heard; when the player takes the headset off, every boid sound stops.
+    // only the first heard, and wanted again while fading out they play on; a boid's one-shot goes back to the pool
+    // once played; when the player takes the headset off, every boid sound stops.
     [Fact]
     public void BoidSoundsAndMusicStartAndStopWithTheBoids()
     {
@@ -192,6 +193,15 @@ public class SoundTests : World
             Assert.True(music[i].mAudioSource.isPlaying);
             Assert.Equal(i == 0 ? layers[0].loop.volume : 0f, music[i].mAudioSource.volume);
         }
+        for (int i = 0; i < 3; i++) music[i].StopSound(1f);
+        pool.PlayBoidSound(BoidSoundType.music, pool.boidControllers[0].boidList[0]);
+        EngineHost.Seconds(1.5f);
+        Assert.True(music[0].mAudioSource.isPlaying && music[0].mAudioSource.volume == layers[0].loop.volume);
+        var sounding = new HashSet<BoidSoundEmitter>(pool.GetComponentsInChildren<BoidSoundEmitter>());
+        pool.PlayBoidSound(BoidSoundType.on, pool.boidControllers[0].boidList[0]);
+        BoidSoundEmitter on = Assert.Single(pool.GetComponentsInChildren<BoidSoundEmitter>(), e => !sounding.Contains(e));
+        EngineHost.Seconds(Get<AudioEvent>(pool, "boidOn").alwaysPlay[0].clip.length + 0.5f);
+        Assert.False(on.gameObject.activeSelf);
 
         TakeOff();
         Assert.Equal(EagerScenes.hubLevel, ActiveScene);
